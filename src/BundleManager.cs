@@ -195,7 +195,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
 
         try {
 			JsonData data=JsonMapper.ToObject(Encoding.UTF8.GetString(bytes));
-			if (data==null || !data.Contains("songs")) {
+			if (data==null || !data.ContainsKey("songs")) {
 				return null;
 			}
 			JsonData songsObj=data["songs"];
@@ -210,11 +210,11 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
                 string songURL = string.Empty;
                 string songScene = string.Empty;
 
-                if (songData.Contains(fileForPlatformKey)) {
+                if (songData.ContainsKey(fileForPlatformKey)) {
                     packageUrl = songData[fileForPlatformKey];
                     songURL = packageUrl["url"].ToString();
                 }
-                if (songData.Contains("scene") && songData["scene"] != null) {
+                if (songData.ContainsKey("scene") && songData["scene"] != null) {
                     songScene = songData["scene"].ToString();
                 } else {
 						continue;
@@ -222,34 +222,34 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
 
                 LevelItem item;
                 SongRow row;
-				if (songData.Contains("name") && songData["name"]!=null && songData.Contains("author") && songData["author"]!=null) {
+				if (songData.ContainsKey("name") && songData["name"]!=null && songData.ContainsKey("author") && songData["author"]!=null) {
 					item=menu.CreateSongRow(songData["name"].ToString(), songData["author"].ToString(), songURL, songScene);
 					row=item.Row;
                     item.gameObject.SetActive(false);
 					songs.Add(item);
 				} else continue;
-				if (songData.Contains("id") && songData["id"]!=null) 
+				if (songData.ContainsKey("id") && songData["id"]!=null) 
 					row.Id=int.Parse(songData["id"].ToString());
 				int chapter=0;
-				if (songData.Contains("chapter")&& songData["chapter"]!=null) int.TryParse(songData["chapter"].ToString(), out chapter);
+				if (songData.ContainsKey("chapter")&& songData["chapter"]!=null) int.TryParse(songData["chapter"].ToString(), out chapter);
 				row.Chapter=chapter;
-				if (songData.Contains("song_preview")
+				if (songData.ContainsKey("song_preview")
 					&& songData["song_preview"]!=null
-					&& songData["song_preview"].Contains(platformString)
+					&& songData["song_preview"].ContainsKey(platformString)
 					&& songData["song_preview"][platformString]!=null
-					&& songData["song_preview"][platformString].Contains("url")
+					&& songData["song_preview"][platformString].ContainsKey("url")
 					&& songData["song_preview"][platformString]["url"]!=null) {
 					row.PreviewURL=songData["song_preview"][platformString]["url"].ToString();
 				} else row.PreviewURL=string.Empty;
-				if (songData.Contains("resource_package")
+				if (songData.ContainsKey("resource_package")
 					&& songData["resource_package"]!=null
-					&& songData["resource_package"].Contains(platformString)
+					&& songData["resource_package"].ContainsKey(platformString)
 					&& songData["resource_package"][platformString]!=null
-					&& songData["resource_package"][platformString].Contains("url")
+					&& songData["resource_package"][platformString].ContainsKey("url")
 					&& songData["resource_package"][platformString]["url"]!=null) {
 					row.EnvUrl=songData["resource_package"][platformString]["url"].ToString();
 				} else row.EnvUrl=string.Empty;
-				if (songData.Contains("price") && songData["price"]!=null) 
+				if (songData.ContainsKey("price") && songData["price"]!=null) 
 					row.Locked=(row.UnlockPrice=int.Parse(songData["price"].ToString()))>0;
 			}
 		} catch (NullReferenceException ex) {

@@ -57,7 +57,7 @@ public class DialogController : MonoBehaviour
         // Only alpha is taken from the tween; the message colour stays black.
         s_animation.Append(DOTween.ToAlpha(() => message.color, x =>
         {
-            msgColor.a = x.value.a;
+            msgColor.a = x.a;
             message.color = msgColor;
         }, 1, 0.2f));
         
@@ -96,7 +96,7 @@ public class DialogController : MonoBehaviour
         s_animation = DOTween.Sequence();
         s_animation.Append(DOTween.ToAlpha(() => message.color, x =>
         {
-            msgColor.a = x.value.a;
+            msgColor.a = x.a;
             message.color = msgColor;
         }, 0f, 0.2f));
         s_animation.Append(cloud.transform.DOScale(originalScale * 0.1f, 0.2f).OnComplete(() => { cloud.gameObject.SetActive(false); }));

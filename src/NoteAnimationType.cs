@@ -1,0 +1,6 @@
+public enum NoteAnimationType
+{
+	None,
+	FlyAway,
+	Explode
+}

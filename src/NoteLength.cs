@@ -1,0 +1,5 @@
+public enum NoteLength
+{
+	Quarter = 0,
+	Eighth = 1
+}

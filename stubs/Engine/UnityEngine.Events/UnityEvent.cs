@@ -1,0 +1,58 @@
+// Stands in for the Unity engine here: UnityEngine.Events (UnityAction, UnityEvent with runtime and persistent listeners).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+	public abstract class UnityEventBase : ISerializedCopy
+	{
+		List<(Object target, string method)> persistent = new List<(Object, string)>();
+		List<Delegate> runtime = new List<Delegate>();
+
+		public void AddPersistentListener(Object target, string method) { persistent.Add((target, method)); }
+		public void RemoveAllListeners() { runtime.Clear(); }
+		protected void Add(Delegate d) { runtime.Add(d); }
+		protected void Remove(Delegate d) { runtime.Remove(d); }
+
+		protected void Call(params object[] args)
+		{
+			foreach (var (target, method) in persistent.ToList())
+			{
+				if (target == null) continue;
+				MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+					.Where(x => x.Name == method).OrderByDescending(x => x.GetParameters().Length)
+					.First(x => x.GetParameters().Length == 0 || x.GetParameters().Length == args.Length && x.GetParameters()[0].ParameterType.IsInstanceOfType(args[0]));
+				m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : args, null);
+			}
+			foreach (Delegate d in runtime.ToList()) d.Method.Invoke(d.Target, BindingFlags.DoNotWrapExceptions, null, args, null);
+		}
+
+		object ISerializedCopy.CopyFor(Func<object, object> remap)
+		{
+			var e = (UnityEventBase)MemberwiseClone();
+			e.persistent = persistent.Select(p => ((Object)remap(p.target), p.method)).ToList();
+			e.runtime = new List<Delegate>();
+			return e;
+		}
+	}
+
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { Add(call); }
+		public void RemoveListener(UnityAction call) { Remove(call); }
+		public void Invoke() { Call(); }
+	}
+
+	public abstract class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+		public void Invoke(T0 arg0) { Call(arg0); }
+	}
+}

@@ -1,0 +1,33 @@
+// Stands in for the Unity engine here: UnityEngine.Camera (a perspective projection, nothing is drawn), Screen and Canvas.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class Camera : Behaviour
+	{
+		public float fieldOfView { get; set; } = 60;
+		public int pixelWidth => Screen.width;
+		public int pixelHeight => Screen.height;
+		public static Camera main => FindObjectOfType<Camera>();
+
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+			float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * p.z, w = h * pixelWidth / pixelHeight;
+			return new Vector3(0.5f + p.x / w / 2, 0.5f + p.y / h / 2, p.z);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 v = WorldToViewportPoint(position);
+			return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+		}
+	}
+
+	public sealed class Screen
+	{
+		public static int width => 1080;
+		public static int height => 1920;
+	}
+
+	public sealed class Canvas : Behaviour { }
+}

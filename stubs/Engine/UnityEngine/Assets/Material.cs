@@ -1,0 +1,46 @@
+// Stands in for the Unity engine here: UnityEngine.Material and Shader (property store only, no rendering).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Material : Object
+	{
+		Dictionary<string, float> floats = new Dictionary<string, float>();
+		Dictionary<string, Color> colors = new Dictionary<string, Color>();
+		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+		HashSet<string> keywords = new HashSet<string>();
+
+		internal Material() { }
+		public Material(Shader shader) { this.shader = shader; name = ""; }
+		public Material(Material source)
+		{
+			shader = source.shader;
+			name = source.name;
+			floats = new Dictionary<string, float>(source.floats);
+			colors = new Dictionary<string, Color>(source.colors);
+			textures = new Dictionary<string, Texture>(source.textures);
+			keywords = new HashSet<string>(source.keywords);
+		}
+		internal override Object Clone() => new Material(this);
+
+		public Shader shader { get; set; }
+		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+
+		public void SetFloat(string name, float value) { floats[name] = value; }
+		public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0;
+		public void SetColor(string name, Color value) { colors[name] = value; }
+		public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : Color.white;
+		public void SetTexture(string name, Texture value) { textures[name] = value; }
+		public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;
+		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
+		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
+		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+	}
+
+	public sealed class Shader : Object
+	{
+		internal Shader() { }
+		public static Shader Find(string name) => new Shader { name = name };
+	}
+}
