@@ -19,7 +19,7 @@ public abstract class GameplayController : MonoBehaviour
 	public static float userAccelRatio = 1f;
 
 	// Sideways step between note lines, note height over the track and bar height over the notes.
-	const float LineStep = 20f, NoteHeight = 10f, BarHeight = 40f;
+	const float LineStep = 10f, NoteHeight = 10f, BarHeight = 40f;
 
 	public GUIController guiController;
 	public GameObject player;
@@ -97,8 +97,8 @@ public abstract class GameplayController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Reads the whole tune from its read position and places every note along the track from point
-	/// start, in totalTime units; then resets the run state and the speeds.
+	/// Resets the run state and the speeds, reads the whole tune from its read position and places
+	/// every note along the track from point start, in totalTime units.
 	/// </summary>
 	protected void Prepare(int start)
 	{
@@ -153,16 +153,20 @@ public abstract class GameplayController : MonoBehaviour
 			notePositions.Add(p);
 			noteRotations.Add(rot);
 		}
-		// Up to three short notes at most a quarter apart share a bar, carried by the last of them.
-		for (int i = 0; i < notes.Count; i++)
+		// A short note that sounds a chord carries a bar that binds it to up to two short notes before
+		// it, each at most a quarter from the next.
+		for (int j = 1; j < notes.Count; j++)
 		{
-			int j = i;
-			while (settings.IsBindingAllowed && j < i + 2 && j + 1 < notes.Count && notes[j].dist <= tune.quarterLen
-				&& notePositions[j].linePoints == null && notePositions[j + 1].linePoints == null)
+			if (!settings.IsBindingAllowed || notes[j].chords < 2 || notePositions[j].linePoints != null)
 			{
-				j++;
+				continue;
 			}
-			if (j == i)
+			int i = j;
+			while (i > j - 2 && i > 0 && notes[i - 1].dist <= tune.quarterLen && notePositions[i - 1].linePoints == null && notePositions[i - 1].tailLen == 0f)
+			{
+				i--;
+			}
+			if (i == j)
 			{
 				continue;
 			}
@@ -179,7 +183,6 @@ public abstract class GameplayController : MonoBehaviour
 					last.bindNotesInd.Add(k);
 				}
 			}
-			i = j;
 		}
 	}
 
@@ -211,6 +214,13 @@ public abstract class GameplayController : MonoBehaviour
 		if (index < 0)
 		{
 			index = nextNotePos;
+		}
+		// A bar binds only notes still waiting to be tapped; if one was tapped before the bar came, or
+		// is not back yet after a rewind, the note comes without the bar.
+		if (pos.bindNotesInd != null && !pos.bindNotesInd.TrueForAll(i => noteObjects[i] && noteObjects[i].gameObject.activeSelf
+			&& noteObjects[i].note.melodyId == i && !noteObjects[i].IsPressed && !noteObjects[i].IsDeath))
+		{
+			pos = new NotePosition { timeScaled = pos.timeScaled, timeWithLongs = pos.timeWithLongs, pos = pos.pos, ctrlPos = pos.ctrlPos, tailLen = pos.tailLen };
 		}
 		GameObject go = notePool.FastSpawn(pos.pos, noteRotations[index], null);
 		go.name = "note_" + index;

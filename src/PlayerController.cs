@@ -46,14 +46,20 @@ public class PlayerController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A missed note is a mistake; it is taken away and counted, with the rest of its bar, so the
-	/// next one can be tapped. White notes play by themselves and are left alone.
+	/// Reaching a note that is still waiting: a white one plays, as it would have by itself; any
+	/// other is missed, a mistake, and is taken away and counted with the rest of its bar so that
+	/// the next one can be tapped.
 	/// </summary>
 	void OnTriggerEnter(Collider other)
 	{
 		NoteController nc = other.GetComponent<NoteController>();
-		if (nc == null || !levelRef.IsRunning || !nc.IsActive || nc.IsPressed || nc.IsWhite)
+		if (nc == null || !levelRef.IsRunning || !nc.IsActive || nc.IsPressed)
 		{
+			return;
+		}
+		if (nc.IsWhite)
+		{
+			nc.ClickOnNote();
 			return;
 		}
 		levelRef.Mistake(other.transform.position);

@@ -13,9 +13,7 @@ namespace UnityEngine.EventSystems
 
 	public class EventSystem : UIBehaviour { }
 
-	public abstract class AbstractEventData { }
-
-	public class BaseEventData : AbstractEventData
+	public class BaseEventData
 	{
 		public BaseEventData(EventSystem eventSystem) { }
 	}
@@ -23,6 +21,5 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public Vector2 position { get; set; }
 	}
 }

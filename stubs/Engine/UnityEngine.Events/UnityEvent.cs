@@ -16,9 +16,7 @@ namespace UnityEngine.Events
 		List<Delegate> runtime = new List<Delegate>();
 
 		public void AddPersistentListener(Object target, string method) { persistent.Add((target, method)); }
-		public void RemoveAllListeners() { runtime.Clear(); }
 		protected void Add(Delegate d) { runtime.Add(d); }
-		protected void Remove(Delegate d) { runtime.Remove(d); }
 
 		protected void Call(params object[] args)
 		{
@@ -27,8 +25,9 @@ namespace UnityEngine.Events
 				if (target == null) continue;
 				MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
 					.Where(x => x.Name == method).OrderByDescending(x => x.GetParameters().Length)
-					.First(x => x.GetParameters().Length == 0 || x.GetParameters().Length == args.Length && x.GetParameters()[0].ParameterType.IsInstanceOfType(args[0]));
-				m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : args, null);
+					.FirstOrDefault(x => x.GetParameters().Length == 0 || x.GetParameters().Length == args.Length && x.GetParameters()[0].ParameterType.IsInstanceOfType(args[0]));
+				if (m == null) Debug.LogWarning("Persistent listener " + target.GetType().Name + "." + method + " not found");
+				else m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : args, null);
 			}
 			foreach (Delegate d in runtime.ToList()) d.Method.Invoke(d.Target, BindingFlags.DoNotWrapExceptions, null, args, null);
 		}
@@ -45,14 +44,12 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { Call(); }
 	}
 
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { Call(arg0); }
 	}
 }

@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
@@ -15,7 +16,9 @@ namespace UnityEngine.UI
 	public class Image : MaskableGraphic
 	{
 		[SerializeField] Sprite m_Sprite;
+		[SerializeField] float m_FillAmount = 1;
 		public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
+		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
 	}
 
 	public class Text : MaskableGraphic

@@ -1,11 +1,13 @@
 // Stands in for the Unity engine here: UnityEngine.Application and Debug (printing to standard output).
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
 	public sealed class Application
 	{
-		public static string dataPath { get; internal set; } = Environment.CurrentDirectory;
+		static string data = Environment.CurrentDirectory;
+		public static string dataPath { get => data; internal set => data = Path.GetFullPath(value).TrimEnd('/'); }
 		public static string persistentDataPath { get; internal set; } = Environment.CurrentDirectory;
 		public static string streamingAssetsPath => "file://" + dataPath + "/StreamingAssets";
 		public static string version => "1.0";
@@ -17,7 +19,5 @@ namespace UnityEngine
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void LogWarning(object message) { Console.WriteLine(message); }
-		public static void LogError(object message) { Console.WriteLine(message); }
-		public static void LogException(Exception exception) { Console.WriteLine(exception); }
 	}
 }

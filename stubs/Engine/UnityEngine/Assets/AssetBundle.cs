@@ -1,4 +1,5 @@
-// Stands in for the Unity engine here: UnityEngine.AssetBundle (a text file naming its assets, one a line), AssetBundleRequest and Resources.
+// Stands in for the Unity engine here: UnityEngine.AssetBundle (a text file naming its assets, one a line), AssetBundleRequest and Resources;
+// loaded GameObjects are kept out of the scene, as prefabs are.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,8 +59,9 @@ namespace UnityEngine
 
 		internal static Object Blank(Type type, string name)
 		{
-			Object o = type == typeof(GameObject) ? new GameObject(name) : (Object)Activator.CreateInstance(type, true);
+			Object o = (Object)Activator.CreateInstance(type, true);
 			o.name = name;
+			if (o is GameObject g) EngineHost.objects.Remove(g);
 			return o;
 		}
 	}

@@ -27,8 +27,6 @@ namespace UnityEngine
 	{
 		internal byte[] data = new byte[0];
 		internal TextAsset() { }
-		public byte[] bytes => (byte[])data.Clone();
 		public string text => Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
-		public override string ToString() => text;
 	}
 }

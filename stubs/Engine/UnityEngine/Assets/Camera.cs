@@ -8,18 +8,12 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60;
 		public int pixelWidth => Screen.width;
 		public int pixelHeight => Screen.height;
-		public static Camera main => FindObjectOfType<Camera>();
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
 			float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * p.z, w = h * pixelWidth / pixelHeight;
 			return new Vector3(0.5f + p.x / w / 2, 0.5f + p.y / h / 2, p.z);
-		}
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Vector3 v = WorldToViewportPoint(position);
-			return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
 		}
 	}
 
@@ -29,5 +23,6 @@ namespace UnityEngine
 		public static int height => 1920;
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour { }
 }

@@ -11,7 +11,7 @@ namespace UnityEngine
 		HashSet<string> keywords = new HashSet<string>();
 
 		internal Material() { }
-		public Material(Shader shader) { this.shader = shader; name = ""; }
+		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
 		{
 			shader = source.shader;
@@ -25,17 +25,13 @@ namespace UnityEngine
 
 		public Shader shader { get; set; }
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
 		public void SetFloat(string name, float value) { floats[name] = value; }
 		public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0;
 		public void SetColor(string name, Color value) { colors[name] = value; }
 		public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : Color.white;
 		public void SetTexture(string name, Texture value) { textures[name] = value; }
-		public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;
 		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 	}
 
 	public sealed class Shader : Object

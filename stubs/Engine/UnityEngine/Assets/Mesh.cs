@@ -1,6 +1,4 @@
 // Stands in for the Unity engine here: UnityEngine.Mesh and MeshFilter.
-using System;
-
 namespace UnityEngine
 {
 	public sealed class Mesh : Object
@@ -9,14 +7,11 @@ namespace UnityEngine
 		Vector2[] u = new Vector2[0];
 		int[] t = new int[0];
 
-		public Mesh() { name = ""; }
-
 		static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 		public Vector3[] vertices { get => Copy(v); set => v = Copy(value); }
 		public Vector3[] normals { get => Copy(n); set => n = Copy(value); }
 		public Vector2[] uv { get => Copy(u); set => u = Copy(value); }
 		public int[] triangles { get => Copy(t); set => t = Copy(value); }
-		public int vertexCount => v.Length;
 
 		public void RecalculateNormals()
 		{

@@ -3,8 +3,7 @@ namespace UnityEngine
 {
 	public sealed class Random
 	{
-		static System.Random rng = new System.Random();
-		public static void InitState(int seed) { rng = new System.Random(seed); }
+		static readonly System.Random rng = new System.Random();
 		public static float value => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
 		public static float Range(float min, float max) => min + (max - min) * value;
 		public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;

@@ -37,7 +37,6 @@ namespace UnityEngine
 		public float progress => 1;
 		public string error { get; private set; }
 		public byte[] bytes => data;
-		public string text => Encoding.UTF8.GetString(data);
 		public AssetBundle assetBundle => error != null ? null : bundle ??= AssetBundle.LoadFromMemory(data, Path.GetFileName(url.Split('?')[0]));
 		public override bool keepWaiting => false;
 		public void Dispose() { }
