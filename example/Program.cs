@@ -56,6 +56,11 @@ static class Program
 			case "click": if (g = Find(arg)) EngineHost.Click(g); break;
 			case "down": if (g = Find(arg)) EngineHost.PointerDown(g); break;
 			case "up": if (g = Find(arg)) EngineHost.PointerUp(g); break;
+			case "tap":
+				if (!(g = Find(arg))) break;
+				EngineHost.PointerDown(g);
+				if (g.activeInHierarchy) EngineHost.PointerUp(g);
+				break;
 			case "set":
 				int i = arg.LastIndexOf(' ');
 				if (!(g = Find(i < 0 ? arg : arg.Substring(0, i)))) break;

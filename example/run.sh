@@ -3,8 +3,9 @@
 # at it; arguments go to the game (the save folder). The server stops when the game ends.
 set -e
 cd "$(dirname "$0")/.."
-dotnet build example/Example.csproj -nologo -v q -clp:NoSummary >&2
-dotnet build stubs/SongServer/SongServer.csproj -nologo -v q -clp:NoSummary >&2
+for p in example/Example.csproj stubs/SongServer/SongServer.csproj; do
+	out=$(dotnet build $p -nologo -v q 2>&1) || { echo "$out" >&2; exit 1; }
+done
 PORT=8085
 while (echo > /dev/tcp/127.0.0.1/$PORT) 2>/dev/null; do PORT=$((PORT + 1)); done
 dotnet stubs/SongServer/bin/Debug/net10.0/SongServer.dll $PORT >&2 &

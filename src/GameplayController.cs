@@ -138,8 +138,8 @@ public abstract class GameplayController : MonoBehaviour
 			p.pos = p.ctrlPos + rot * lane;
 			if (settings.IsLongAllowed && n.len > tune.longLen)
 			{
-				// The path lasts the note's length at the starting speed, in steps of at most 50 units.
-				float len = n.len * speed;
+				// The path runs on to the next note's time (at least 100 units), in steps of at most 50.
+				float len = Mathf.Max(n.dist / timeScale, 100f);
 				int steps = Mathf.Max(2, (int)(len / 25f));
 				p.linePoints = new List<Vector3[]>();
 				for (int j = 0; j <= steps; j++)

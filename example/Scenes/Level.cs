@@ -200,6 +200,7 @@ public static partial class Scenes
 		e.btnTraining = Button("TrainingButton", s, null, null);
 		e.btnInvite = Button("InviteButton", s, gui, "InviteFriend", "invite");
 		e.btnDouble = Button("DoubleButton", s, gui, "DoubleScore", "double");
+		e.btnDouble.gameObject.SetActive(false);
 		var r = Go("Reactions", s, true).transform;
 		e.reactions = new[] { "Lost", "Won0", "Won1", "Won2", "Won3" }.Select(n => Image("Reaction" + n, r).gameObject).ToArray();
 		gui.continueBtn = e.btnContinue.gameObject;
