@@ -1,5 +1,5 @@
 // The engine's part for the game: builds the scenes, runs frames of 1/60 s and plays a user's commands
-// from standard input. Only `wait` (and `swipe`, `key`) advance the game; the other commands act at once.
+// from standard input. Only `wait`, `swipe` and `key` run frames; the other commands act between frames.
 using System;
 using System.Globalization;
 using System.IO;
@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
 	static void Main(string[] args)
 	{
@@ -21,7 +21,11 @@ static class Program
 		Scenes.Register();
 		EngineHost.LoadScene("boot");
 		string line;
-		while ((line = Console.ReadLine()) != null && Run(line.Trim())) { }
+		while ((line = Console.ReadLine()) != null)
+		{
+			try { if (!Run(line.Trim())) break; }
+			catch (FormatException) { Console.WriteLine("bad value: " + line); }
+		}
 		EngineHost.ApplicationQuit();
 	}
 
@@ -44,7 +48,7 @@ static class Program
 		return g;
 	}
 
-	static bool Run(string line)
+	public static bool Run(string line)
 	{
 		string[] p = line.Split(' ', 2);
 		string arg = p.Length > 1 ? p[1].Trim() : "";
