@@ -35,7 +35,7 @@ public static partial class Scenes
 		lc.placeholder = Go("Placeholder", null);
 		var ds = lc.gameObject.AddComponent<DebugSettings>();
 		var panel = Go("DebugPanel", canvas, true);
-		Button("DebugButton", lc.guiController.topPanel.transform, () => panel.SetActive(!panel.activeSelf));
+		Button("DebugButton", lc.guiController.topPanel.transform, () => panel.SetActive(!panel.activeSelf)).GetComponent<TMPro.TMP_Text>().text = "Debug";
 		var p = panel.transform;
 		ds.speedScroll = Scroll("SpeedScrollbar", p, 0.3f);
 		ds.speedValue = Make<Text>("SpeedValue", p, true);

@@ -1,0 +1,21 @@
+using UnityEngine;
+using Xunit;
+
+public class BootTests : GameTest
+{
+	[Fact]
+	public void FirstRunBootsToTheIntroWithTheStarterGrant()
+	{
+		Online();
+		Boot();
+		Assert.Equal("menu", Scene);
+		Assert.False(Active("LoadingScreen"));
+		Assert.True(Active("IntroPage"));
+		Assert.Equal("5,000", Text("Coins"));
+		Assert.Equal("5", Text("Stars", "TopBar"));
+		Assert.Equal(1, PlayerPrefs.GetInt("init_reward", 0));
+		Click("PlayButton");
+		Assert.False(Active("IntroPage"));
+		Assert.True(Active("TopBar"));
+	}
+}

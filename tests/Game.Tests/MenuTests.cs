@@ -1,0 +1,112 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests : GameTest
+{
+	const string Ode = "level_Ode to Joy", Green = "level_Greensleeves";
+
+	// From the first card (the tutorial) to the first card of the locked chapter, through the tile.
+	static void ToSecondChapter()
+	{
+		Swipe(left: true);
+		Swipe(left: true);
+		Expand("chapter_1");
+		Click("StartButton", "chapter_1");
+		Wait(1);
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void SongListJoinsLocalAndRemoteSongsNumberedByChapter(bool online)
+	{
+		Online(online);
+		Menu();
+		Assert.Equal("0. Tutorial", Text("Title", "level_Tutorial"));
+		Assert.Equal("1. Jingle Bells", Text("Title", "level_Jingle Bells"));
+		Assert.Equal("Chapter 2", Text("Title", "chapter_1"));
+		Assert.Equal("2. Ode to Joy", Text("Title", Ode));
+		Assert.Equal(online, Find(Green) != null);
+		if (online) Assert.Equal("3. Greensleeves", Text("Title", Green));
+		// Only the first chapter is on show; the second one's first song is locked with its price.
+		Assert.True(Active("level_Jingle Bells"));
+		Assert.False(Find(Ode).activeSelf);
+		Assert.True(Find("Lock", Ode).activeSelf);
+		Assert.Equal("Locked", Text("Score", Ode));
+		Assert.Equal("1,000", Text("UnlockPrice", Ode));
+	}
+
+	[Fact]
+	public void SwipingMovesTheCarouselAndATapExpandsOnlyTheCardInFront()
+	{
+		Menu();
+		Swipe(left: true);
+		Click("level_Tutorial");
+		Expand("level_Jingle Bells");
+		Assert.False(Active("StartButton", "level_Tutorial"));
+		Assert.True(Active("StartButton", "level_Jingle Bells"));
+		Swipe(left: true);
+		Assert.False(Active("StartButton", "level_Jingle Bells"));
+		Expand("chapter_1");
+		Click("StartButton", "chapter_1");
+		Wait(1);
+		Assert.True(Active(Ode));
+		Assert.False(Active("level_Jingle Bells"));
+		Expand(Ode);
+		Assert.True(Active("UnlockButton", Ode));
+	}
+
+	[Theory]
+	[InlineData(5000)]
+	[InlineData(500)]
+	public void UnlockingPaysWithCoinsOrShakesWhenThereAreTooFew(int coins)
+	{
+		PlayerPrefs.SetInt("coins", coins);
+		Menu();
+		ToSecondChapter();
+		Expand(Ode);
+		Click("UnlockButton", Ode);
+		Wait(1);
+		bool pays = coins >= 1000;
+		Assert.Equal(pays, Active("Dialog"));
+		Assert.Equal(!pays, Active("StorePage"));
+		if (pays)
+		{
+			Assert.Equal("Open \"Ode to Joy\" for 1,000 coins?", Text("DialogMessage"));
+			Click("YesButton");
+			Wait(1);
+			Assert.Equal(coins - 1000, Coins);
+			Assert.Equal(0, PlayerPrefs.GetInt("odetojoy_lock", 1));
+			Assert.True(Active("StartButton", Ode));
+			Assert.False(Active("Lock", Ode));
+		}
+		else
+		{
+			Assert.Equal(coins, Coins);
+			Assert.Contains(AndroidNativeAudio.Played, p => p.StartsWith("sounds/mistake/"));
+			Assert.True(Active("Lock", Ode) || Active("UnlockButton", Ode));
+		}
+	}
+
+	[Fact]
+	public void DownloadingASongCachesItSoItStartsAtOnceLater()
+	{
+		Online();
+		Menu();
+		ToSecondChapter();
+		Swipe(left: true);
+		Expand(Green);
+		Assert.False(Active("StartButton", Green));
+		Click("DownloadButton", Green);
+		Wait(2);
+		Assert.True(Active("StartButton", Green));
+		Restart();
+		Menu();
+		ToSecondChapter();
+		Swipe(left: true);
+		Expand(Green);
+		Assert.True(Active("StartButton", Green));
+		Assert.False(Active("DownloadButton", Green));
+	}
+}
