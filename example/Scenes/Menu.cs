@@ -1,5 +1,4 @@
 // The menu scene: pages, settings, store, the song carousel with its card prefabs and dialog.
-using Lean;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -133,7 +132,7 @@ public static partial class Scenes
 		c.pr.particles = new[] { c.pr.gameObject.AddComponent<ParticleSystem>() };
 		c.loadCloud = Go("LoadCloud", t);
 		c.downloadTotalText = Make<TextMeshProUGUI>("DownloadTotal", t, true);
-		c.downloadPriceText2 = Make<TextMeshProUGUI>("DownloadPriceTotal", t, true);
+		c.downloadPriceText2 = Make<TextMeshProUGUI>("DownloadPriceTotal", c.downloadPriceText.transform, true);
 		return c.gameObject;
 	}
 

@@ -1,6 +1,5 @@
 // The game's scenes as the editor held them: each builder makes the objects that the scripts read or a
 // player presses, sets their inspector fields and wires each button to its handler.
-using System;
 using Lean;
 using TMPro;
 using UnityEngine;

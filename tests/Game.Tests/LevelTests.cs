@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class LevelTests : GameTest
@@ -82,5 +83,82 @@ public class LevelTests : GameTest
 		Click("NextButton");
 		Wait(4);
 		Assert.Equal(5000 + 2 * (score + 1000), Coins);
+	}
+
+	[Fact]
+	public void PausedLevelWaitsAndResumesWhereItWas()
+	{
+		PlayJingleBells();
+		Click("PauseButton");
+		Wait(1);
+		Assert.True(Active("PauseScreen"));
+		Assert.False(Active("TopPanel"));
+		Wait(10);
+		Assert.False(Active("EndScreen"));
+		Click("ResumeButton");
+		Wait(0.5f);
+		Assert.True(Active("TopPanel"));
+		// Going to the background pauses too.
+		EngineHost.ApplicationPause(true);
+		Wait(1);
+		Assert.True(Active("PauseScreen"));
+		Click("ResumeButton");
+		Wait(0.2f);
+		TapAllNotes();
+		Wait(3);
+		Assert.True(Active("ShareButton"));
+	}
+
+	[Fact]
+	public void DebugPanelCorrectsBadInputAndItsSettingsRuleTheLevel()
+	{
+		Online();
+		Menu();
+		Swipe(left: true);
+		Expand(Jingle);
+		Click("StartButton", Jingle);
+		Wait(1);
+		Click("DebugButton");
+		Set("MaxSkipNotesInput", "abc");
+		Set("PenaltyRateInput", "-3");
+		Set("InitialScoreInput", "7");
+		Set("DistanceScrollbar", "0.05");
+		Assert.Equal("1", Get<InputField>("MaxSkipNotesInput").text);
+		Assert.Equal("1", Get<InputField>("PenaltyRateInput").text);
+		Assert.Equal("7", Get<InputField>("InitialScoreInput").text);
+		Assert.Equal("0.1", Text("DistanceValue"));
+		Assert.Equal(0.1f, Get<Scrollbar>("DistanceScrollbar").value);
+		Wait(5);
+		Assert.Equal("7", Text("LevelScore"));
+	}
+
+	[Fact]
+	public void ScoreOfSpeedGrowsWithSpeedAndAMistakeCostsItTimesThePenalty()
+	{
+		Online();
+		Menu();
+		Swipe(left: true);
+		Expand(Jingle);
+		Click("StartButton", Jingle);
+		Wait(1);
+		Set("InitialScoreInput", "100");
+		Wait(5);
+		var level = Object.FindObjectOfType<LevelController>();
+		GameplayController.speed = GameplayController.maxSpeed;
+		Assert.Equal(10, level.ScoreOfSpeed(true));
+		Assert.Equal(0, level.ScoreOfSpeed(false));
+		GameplayController.speed = GameplayController.minSpeed;
+		Assert.Equal(1, level.ScoreOfSpeed(true));
+		// A miss early in the song costs a quarter: -10 / 4.
+		Assert.Equal(-2, level.ScoreOfSpeed(false));
+		AndroidNativeAudio.Played.Clear();
+		level.Mistake(Vector3.zero);
+		// The speed goes back to the start (600) first, and the miss is priced there: (int)(-7.75 / 4) * 20.
+		Assert.Equal(100 - 1 * 20, level.LevelScore);
+		Assert.Equal(600, GameplayController.speed);
+		Assert.Contains(AndroidNativeAudio.Played, p => p.StartsWith("sounds/mistake/"));
+		Set("MortalToggle", "false");
+		level.Mistake(Vector3.zero);
+		Assert.Equal(80, level.LevelScore);
 	}
 }
