@@ -23,7 +23,7 @@ public class TestSceneScript : MonoBehaviour {
             BundleManager.Instance.SaveBestStars(3);
             BundleManager.Instance.CurrentEarning = 1000;
             BundleManager.Instance.ShowLoading = true;
-            BundleManager.Instance.AsyncLoadLevel("menu");
+            BundleManager.Instance.LoadBuiltInScene("menu");
         }
     }
 

@@ -1,0 +1,28 @@
+using UnityEngine;
+using Xunit;
+
+public class TutorialTests : GameTest
+{
+	[Fact]
+	public void TutorialTeachesTheFirstStepAndMarksItGreen()
+	{
+		Menu();
+		StartLevel("level_Tutorial");
+		Assert.Equal("tutorial", Scene);
+		Assert.Equal("Welcome! Press start to learn to play.", Text("TutorialMessage"));
+		Assert.False(Active("LevelScore"));
+		Click("StartButton");
+		Wait(0.5f);
+		Assert.Equal("Tap each note as it reaches you.", Text("TutorialMessage"));
+		for (int i = 0; i < 4; i++)
+		{
+			Tap("note_" + i);
+			Wait(0.5f);
+		}
+		Assert.True(Active("Step1Green"));
+		Assert.False(Active("Step1Red") || Active("Step2Green"));
+		Assert.Equal("Great!", Text("Reaction"));
+		Wait(1);
+		Assert.Equal("Tap in time: quick taps score more.", Text("TutorialMessage"));
+	}
+}
