@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BootTests : GameTest
@@ -17,5 +18,19 @@ public class BootTests : GameTest
 		Click("PlayButton");
 		Assert.False(Active("IntroPage"));
 		Assert.True(Active("TopBar"));
+	}
+
+	[Fact]
+	public void TestSceneGoesBackToTheMenuWithItsEarnings()
+	{
+		Menu();
+		SceneManager.LoadSceneAsync("test");
+		Wait(1);
+		Assert.Equal("test", Scene);
+		Assert.False(Active("LoadingScreen"));
+		Click("ToMenuButton");
+		Wait(5);
+		Assert.Equal("menu", Scene);
+		Assert.Equal(6000, Coins);
 	}
 }

@@ -21,7 +21,7 @@ public abstract class GameTest : IDisposable
 {
 	static readonly string root = Root(AppContext.BaseDirectory);
 	readonly IWebProxy oldProxy = HttpClient.DefaultProxy;
-	protected readonly string save = Directory.CreateTempSubdirectory("game-test-").FullName;
+	readonly string save = Directory.CreateTempSubdirectory("game-test-").FullName;
 	readonly int port = FreePort();
 	SongServer server;
 
@@ -32,10 +32,12 @@ public abstract class GameTest : IDisposable
 		Restart();
 	}
 
-	// The song server answers from now on; until then the game's server name leads to a closed port.
+	// The song server answers from now on (or stops); without it the game's server name leads to a
+	// closed port.
 	protected void Online(bool on = true)
 	{
 		if (on) (server = new SongServer()).Start(port);
+		else server?.Stop();
 	}
 
 	public void Dispose()
@@ -135,13 +137,12 @@ public abstract class GameTest : IDisposable
 
 	protected static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
 
-	// A horizontal drag of 600 px over three frames; left drags towards smaller x.
-	protected static void Swipe(bool left, float y = 960)
+	// A drag of 600 px to the left over three frames: the carousel moves on to the next card.
+	protected static void SwipeLeft()
 	{
-		float x = left ? -600 : 600;
-		foreach (var (ph, dx) in new[] { (TouchPhase.Began, 0f), (TouchPhase.Moved, x / 2), (TouchPhase.Ended, x) })
+		foreach (var (ph, dx) in new[] { (TouchPhase.Began, 0f), (TouchPhase.Moved, -300f), (TouchPhase.Ended, -600f) })
 		{
-			EngineHost.SetTouches(new Touch { phase = ph, position = new Vector2(540 + dx, y) });
+			EngineHost.SetTouches(new Touch { phase = ph, position = new Vector2(540 + dx, 960) });
 			Wait(1f / 60);
 		}
 		EngineHost.SetTouches();
@@ -153,14 +154,6 @@ public abstract class GameTest : IDisposable
 	{
 		Click(card);
 		Wait(1.2f);
-	}
-
-	// Starts the song of the card in front; the level runs once the 4 s fly-in is over.
-	protected static void StartLevel(string card)
-	{
-		Expand(card);
-		Click("StartButton", card);
-		Wait(6);
 	}
 
 	// Taps, in turn, every note still on the track.

@@ -9,12 +9,21 @@ public class LevelTests : GameTest
 
 	static int ActiveStars(string name) => Enumerable.Range(1, 3).Count(i => Active(name + i));
 
-	void PlayJingleBells()
+	// The level's scene, during its 4 s fly-in.
+	void OpenJingleBells()
 	{
 		Online();
 		Menu();
-		Swipe(left: true);
-		StartLevel(Jingle);
+		SwipeLeft();
+		Expand(Jingle);
+		Click("StartButton", Jingle);
+		Wait(1);
+	}
+
+	void PlayJingleBells()
+	{
+		OpenJingleBells();
+		Wait(5);
 	}
 
 	[Fact]
@@ -112,12 +121,7 @@ public class LevelTests : GameTest
 	[Fact]
 	public void DebugPanelCorrectsBadInputAndItsSettingsRuleTheLevel()
 	{
-		Online();
-		Menu();
-		Swipe(left: true);
-		Expand(Jingle);
-		Click("StartButton", Jingle);
-		Wait(1);
+		OpenJingleBells();
 		Click("DebugButton");
 		Set("MaxSkipNotesInput", "abc");
 		Set("PenaltyRateInput", "-3");
@@ -135,12 +139,7 @@ public class LevelTests : GameTest
 	[Fact]
 	public void ScoreOfSpeedGrowsWithSpeedAndAMistakeCostsItTimesThePenalty()
 	{
-		Online();
-		Menu();
-		Swipe(left: true);
-		Expand(Jingle);
-		Click("StartButton", Jingle);
-		Wait(1);
+		OpenJingleBells();
 		Set("InitialScoreInput", "100");
 		Wait(5);
 		var level = Object.FindObjectOfType<LevelController>();

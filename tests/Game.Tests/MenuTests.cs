@@ -9,8 +9,8 @@ public class MenuTests : GameTest
 	// From the first card (the tutorial) to the first card of the locked chapter, through the tile.
 	static void ToSecondChapter()
 	{
-		Swipe(left: true);
-		Swipe(left: true);
+		SwipeLeft();
+		SwipeLeft();
 		Expand("chapter_1");
 		Click("StartButton", "chapter_1");
 		Wait(1);
@@ -41,12 +41,19 @@ public class MenuTests : GameTest
 	public void SwipingMovesTheCarouselAndATapExpandsOnlyTheCardInFront()
 	{
 		Menu();
-		Swipe(left: true);
-		Click("level_Tutorial");
-		Expand("level_Jingle Bells");
+		// Swipes are ignored while a page is open.
+		Click("StoreButton");
+		SwipeLeft();
+		Click("StoreClose");
+		Expand("level_Tutorial");
+		Assert.True(Active("StartButton", "level_Tutorial"));
+		SwipeLeft();
 		Assert.False(Active("StartButton", "level_Tutorial"));
+		Expand("level_Tutorial");
+		Assert.False(Active("StartButton", "level_Tutorial"));
+		Expand("level_Jingle Bells");
 		Assert.True(Active("StartButton", "level_Jingle Bells"));
-		Swipe(left: true);
+		SwipeLeft();
 		Assert.False(Active("StartButton", "level_Jingle Bells"));
 		Expand("chapter_1");
 		Click("StartButton", "chapter_1");
@@ -95,7 +102,7 @@ public class MenuTests : GameTest
 		Online();
 		Menu();
 		ToSecondChapter();
-		Swipe(left: true);
+		SwipeLeft();
 		Expand(Green);
 		Assert.False(Active("StartButton", Green));
 		Click("DownloadButton", Green);
@@ -104,9 +111,24 @@ public class MenuTests : GameTest
 		Restart();
 		Menu();
 		ToSecondChapter();
-		Swipe(left: true);
+		SwipeLeft();
 		Expand(Green);
 		Assert.True(Active("StartButton", Green));
 		Assert.False(Active("DownloadButton", Green));
+	}
+
+	[Fact]
+	public void DownloadWithoutConnectionOffersItAgain()
+	{
+		Online();
+		Menu();
+		Online(false);
+		ToSecondChapter();
+		SwipeLeft();
+		Expand(Green);
+		Click("DownloadButton", Green);
+		Wait(2);
+		Assert.True(Active("DownloadButton", Green));
+		Assert.False(Active("StartButton", Green));
 	}
 }

@@ -52,4 +52,24 @@ public class SettingsTests : GameTest
 		Assert.Equal(rate <= 3, Active("Dialog"));
 		if (rate <= 3) Assert.Equal("Would you like to email us what you don't like?", Text("DialogMessage"));
 	}
+
+	// Nine taps on the mistake switch and one on the music switch, in Korean, give a gift.
+	[Theory]
+	[InlineData("Korean", 9, true)]
+	[InlineData("Korean", 8, false)]
+	[InlineData("English", 9, false)]
+	public void KoreanSwitchGestureGivesCoinsAndStars(string language, int taps, bool gift)
+	{
+		Menu();
+		Click("SettingsButton");
+		Wait(1);
+		Click("Lang" + language);
+		Wait(1);
+		for (int i = 0; i < taps; i++) Click("MistakeSwitch");
+		Click("MusicSwitch");
+		Wait(1);
+		Assert.Equal(gift ? 305000 : 5000, Coins);
+		Assert.Equal(gift ? 105 : 5, PlayerPrefs.GetInt("stars", 0));
+		Assert.Equal(gift, Active("Toast") && Text("ToastText") == "Welcome, friend!");
+	}
 }

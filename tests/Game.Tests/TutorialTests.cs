@@ -7,7 +7,9 @@ public class TutorialTests : GameTest
 	public void TutorialTeachesTheFirstStepAndMarksItGreen()
 	{
 		Menu();
-		StartLevel("level_Tutorial");
+		Expand("level_Tutorial");
+		Click("StartButton", "level_Tutorial");
+		Wait(2);
 		Assert.Equal("tutorial", Scene);
 		Assert.Equal("Welcome! Press start to learn to play.", Text("TutorialMessage"));
 		Assert.False(Active("LevelScore"));
