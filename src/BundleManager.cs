@@ -526,7 +526,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
 				yield return new WaitForSecondsRealtime(checkFreq);
             }
             if (callback!=null)
-                    callback(www.assetBundle, null);
+                    callback(www.assetBundle, www.error == null ? null : new Exception("WWW error:" + www.error + " " + BundleURL));
 		} // memory is freed from the web stream (www.Dispose() gets called implicitly)
     }
 

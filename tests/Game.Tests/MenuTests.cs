@@ -128,6 +128,7 @@ public class MenuTests : GameTest
 		Expand(Green);
 		Click("DownloadButton", Green);
 		Wait(2);
+		Assert.Equal("Check your internet connection", Text("ToastText"));
 		Assert.True(Active("DownloadButton", Green));
 		Assert.False(Active("StartButton", Green));
 	}
