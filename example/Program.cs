@@ -29,7 +29,7 @@ public static class Program
 		EngineHost.ApplicationQuit();
 	}
 
-	static string Root(string dir)
+	public static string Root(string dir)
 	{
 		for (; dir != null; dir = Path.GetDirectoryName(dir))
 			if (File.Exists(Path.Combine(dir, "src", "Assembly-CSharp.csproj"))) return dir;

@@ -48,11 +48,7 @@ public class LocalizationManager : MonoBehaviour
 			yield return www;
 			data = JsonMapper.ToObject(Encoding.UTF8.GetString(www.bytes));
 		}
-		using (WWW www = WWW.LoadFromCacheOrDownload(BundleManager.Instance.LocalBundlePath + "/fonts", 0))
-		{
-			yield return www;
-			fontBundle = www.assetBundle;
-		}
+		yield return StartCoroutine(BundleManager.Instance.DownloadAndCacheAsync(BundleManager.Instance.LocalBundlePath + "/fonts", (bundle, ex) => fontBundle = bundle));
 		JsonData packs = data["fonts"];
 		fonts = new TMP_FontAsset[packs.Count][];
 		for (int i = 0; i < packs.Count; i++)

@@ -16,7 +16,6 @@ public static partial class Scenes
 		tc.msgBg = Image("MessageBg", ts.transform).gameObject;
 		tc.message = Text("TutorialMessage", ts.transform);
 		tc.reaction = Text("Reaction", ts.transform);
-		tc.tutorialStars = Stars("TutorialStars", ts.transform, 3);
 		tc.markers = new StepMarker[5];
 		for (int i = 0; i < 5; i++)
 		{

@@ -26,7 +26,6 @@ public static partial class Scenes
 		bm.googleAnalytics = bm.gameObject.AddComponent<GoogleAnalyticsV4>();
 		var canvas = Canvas("BootCanvas", bm.transform);
 		bm.LoadingScreen = Make<LoadingScreen>("LoadingScreen", canvas, true);
-		bm.LoadingScreen.gameObject.AddComponent<Image>();
 		bm.LoadingScreen.title = Text("LoadingTitle", bm.LoadingScreen.transform);
 		bm.LoadingScreen.progress = Text("LoadingProgress", bm.LoadingScreen.transform);
 		bm.toast = Make<ToastMessage>("Toast", canvas, true);

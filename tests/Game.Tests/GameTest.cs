@@ -19,7 +19,7 @@ using Xunit;
 
 public abstract class GameTest : IDisposable
 {
-	static readonly string root = Root(AppContext.BaseDirectory);
+	static readonly string root = Program.Root(AppContext.BaseDirectory);
 	readonly IWebProxy oldProxy = HttpClient.DefaultProxy;
 	readonly string save = Directory.CreateTempSubdirectory("game-test-").FullName;
 	readonly int port = FreePort();
@@ -47,9 +47,6 @@ public abstract class GameTest : IDisposable
 		HttpClient.DefaultProxy = oldProxy;
 		Directory.Delete(save, true);
 	}
-
-	static string Root(string dir) =>
-		File.Exists(Path.Combine(dir, "src", "Assembly-CSharp.csproj")) ? dir : Root(Path.GetDirectoryName(dir));
 
 	static int FreePort()
 	{
@@ -112,12 +109,10 @@ public abstract class GameTest : IDisposable
 		EngineHost.Click(g);
 	}
 
-	protected static void Tap(string name, string under = null)
+	protected static void Tap(string name)
 	{
-		var g = Find(name, under);
-		Assert.True(g != null && g.activeInHierarchy, name + " is not shown");
-		EngineHost.PointerDown(g);
-		if (g.activeInHierarchy) EngineHost.PointerUp(g);
+		Assert.True(Active(name), name + " is not shown");
+		Program.Run("tap " + name);
 	}
 
 	protected static string Text(string name, string under = null)
@@ -140,12 +135,7 @@ public abstract class GameTest : IDisposable
 	// A drag of 600 px to the left over three frames: the carousel moves on to the next card.
 	protected static void SwipeLeft()
 	{
-		foreach (var (ph, dx) in new[] { (TouchPhase.Began, 0f), (TouchPhase.Moved, -300f), (TouchPhase.Ended, -600f) })
-		{
-			EngineHost.SetTouches(new Touch { phase = ph, position = new Vector2(540 + dx, 960) });
-			Wait(1f / 60);
-		}
-		EngineHost.SetTouches();
+		Program.Run("swipe left");
 		Wait(0.6f);
 	}
 
