@@ -71,7 +71,7 @@ public static class Program
 				string v = arg.Substring(i + 1);
 				if (g.GetComponent<Scrollbar>() is Scrollbar s) s.value = float.Parse(v, CultureInfo.InvariantCulture);
 				else if (g.GetComponent<Toggle>() is Toggle t) t.isOn = bool.Parse(v);
-				else if (g.GetComponent<InputField>() is InputField f) f.text = v;
+				else if (g.GetComponent<InputField>() is InputField f) { f.text = v; f.onEndEdit.Invoke(v); }
 				else Console.WriteLine("not a Scrollbar, Toggle or InputField: " + g.name);
 				break;
 			case "key":

@@ -127,7 +127,12 @@ public abstract class GameTest : IDisposable
 		var g = Find(name);
 		if (g.GetComponent<Scrollbar>() is Scrollbar s) s.value = float.Parse(value);
 		else if (g.GetComponent<Toggle>() is Toggle t) t.isOn = bool.Parse(value);
-		else g.GetComponent<InputField>().text = value;
+		else
+		{
+			var f = g.GetComponent<InputField>();
+			f.text = value;
+			f.onEndEdit.Invoke(value);
+		}
 	}
 
 	protected static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();

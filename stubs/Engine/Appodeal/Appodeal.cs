@@ -33,10 +33,8 @@ namespace AppodealAds.Unity.Api
 		static int types;
 		static IInterstitialAdListener interstitial;
 		static IRewardedVideoAdListener rewarded;
-		static readonly List<Action> pending = new List<Action>(), ready = new List<Action>();
-		static Pump pump;
 
-		static Appodeal() { EngineHost.Resetting += () => { types = 0; interstitial = null; rewarded = null; pending.Clear(); ready.Clear(); pump = null; }; }
+		static Appodeal() { EngineHost.Resetting += () => { types = 0; interstitial = null; rewarded = null; }; }
 
 		public static void initialize(string appKey, int adTypes) { types |= adTypes; }
 		public static void disableNetwork(string network) { }
@@ -52,28 +50,10 @@ namespace AppodealAds.Unity.Api
 			var r = rewarded;
 			var i = interstitial;
 			if ((types & adTypes & REWARDED_VIDEO) != 0)
-				pending.Add(() => { if (r == null) return; r.onRewardedVideoShown(); r.onRewardedVideoFinished(1, "coins"); r.onRewardedVideoClosed(); });
+				EngineHost.Later(() => { if (r == null) return; r.onRewardedVideoShown(); r.onRewardedVideoFinished(1, "coins"); r.onRewardedVideoClosed(); });
 			else
-				pending.Add(() => { if (i == null) return; i.onInterstitialShown(); i.onInterstitialClosed(); });
-			if (pump == null)
-			{
-				var go = new GameObject("[Appodeal]");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				pump = go.AddComponent<Pump>();
-			}
+				EngineHost.Later(() => { if (i == null) return; i.onInterstitialShown(); i.onInterstitialClosed(); });
 			return true;
-		}
-
-		class Pump : MonoBehaviour
-		{
-			void Update()
-			{
-				var run = ready.ToArray();
-				ready.Clear();
-				ready.AddRange(pending);
-				pending.Clear();
-				foreach (var a in run) a();
-			}
 		}
 	}
 }

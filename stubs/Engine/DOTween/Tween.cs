@@ -40,7 +40,7 @@ namespace DG.Tweening
 			Run(old, time, update);
 			bool was = done;
 			done = time >= Full;
-			if (done && !was) DOTween.Call(onComplete);
+			if (done && !was && (update || !nested)) DOTween.Call(onComplete);
 		}
 
 		internal void DoComplete()

@@ -2,7 +2,6 @@
 // log-in signs in the local user (kept in PlayerPrefs like the SDK keeps its token), shares and app
 // requests are printed, and every callback is called on a later frame.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,7 +14,6 @@ namespace Facebook.Unity
 	public sealed class FB
 	{
 		const string UserKey = "fb_user";
-		static MonoBehaviour runner;
 
 		static FB() { EngineHost.Resetting += () => IsInitialized = false; }
 
@@ -62,23 +60,6 @@ namespace Facebook.Unity
 			if (callback != null) callback((T)(IResult)r);
 		}
 
-		static void Later(Action a)
-		{
-			if (runner == null)
-			{
-				var go = new GameObject("FacebookSDK");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				runner = go.AddComponent<Runner>();
-			}
-			runner.StartCoroutine(Call(a));
-		}
-
-		static IEnumerator Call(Action a)
-		{
-			yield return null;
-			a();
-		}
-
-		sealed class Runner : MonoBehaviour { }
+		static void Later(Action a) => EngineHost.Later(a);
 	}
 }

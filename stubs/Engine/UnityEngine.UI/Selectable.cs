@@ -76,7 +76,6 @@ namespace UnityEngine.UI
 				if (m_Text == value) return;
 				m_Text = value;
 				m_OnValueChanged.Invoke(value);
-				m_OnEndEdit.Invoke(value);
 			}
 		}
 	}

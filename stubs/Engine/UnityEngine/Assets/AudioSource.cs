@@ -28,8 +28,7 @@ namespace UnityEngine
 	public sealed class ParticleSystem : Component
 	{
 		public Color startColor { get; set; } = Color.white;
-		public bool isPlaying { get; private set; }
-		public void Play(bool withChildren = true) { isPlaying = true; }
-		public void Stop(bool withChildren = true) { isPlaying = false; }
+		public void Play(bool withChildren = true) { }
+		public void Stop(bool withChildren = true) { }
 	}
 }

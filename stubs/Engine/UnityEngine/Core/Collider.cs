@@ -9,7 +9,6 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal float[] Bounds()
@@ -17,7 +16,7 @@ namespace UnityEngine
 			var b = new[] { float.MaxValue, float.MaxValue, float.MaxValue, float.MinValue, float.MinValue, float.MinValue };
 			for (int i = 0; i < 8; i++)
 			{
-				var v = transform.TransformPoint(center + Vector3.Scale(size, new Vector3((i & 1) - .5f, (i >> 1 & 1) - .5f, (i >> 2) - .5f)));
+				var v = transform.TransformPoint(Vector3.Scale(size, new Vector3((i & 1) - .5f, (i >> 1 & 1) - .5f, (i >> 2) - .5f)));
 				var p = new[] { v.x, v.y, v.z };
 				for (int k = 0; k < 3; k++) { b[k] = System.Math.Min(b[k], p[k]); b[k + 3] = System.Math.Max(b[k + 3], p[k]); }
 			}

@@ -71,8 +71,6 @@ namespace UnityEngine
 			c.Step();
 			return c;
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineHost.coroutines) if (c.owner == this && c.stack.Contains(routine)) c.done = true; }
 		public void StopAllCoroutines() { foreach (var c in EngineHost.coroutines) if (c.owner == this) c.done = true; }
 		public void Invoke(string methodName, float time) => EngineHost.invokes.Add((this, methodName, Time.time + time));
 	}

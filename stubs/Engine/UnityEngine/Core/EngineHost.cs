@@ -21,7 +21,11 @@ namespace UnityEngine
 		static Action<string> fallback;
 		static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+		static List<Action> later = new List<Action>();
 		internal static event Action Resetting;
+
+		// Runs a plug-in's callback at the start of the next frame, as a service answering later would.
+		internal static void Later(Action a) => later.Add(a);
 
 		public static IEnumerable<GameObject> Objects => objects.ToArray();
 
@@ -51,13 +55,17 @@ namespace UnityEngine
 		public static void Frame(float delta)
 		{
 			frame++;
-			Time.unscaledDeltaTime = delta;
 			Time.unscaledTime += delta;
 			Time.deltaTime = delta * Time.timeScale;
 			Time.time += Time.deltaTime;
 			var ls = loads.ToArray();
 			loads.Clear();
 			foreach (var (n, op) in ls) { LoadScene(n); op.done = true; }
+			var lt = later.ToArray();
+			later.Clear();
+			foreach (var a in lt)
+				try { a(); }
+				catch (Exception e) { Log(e); }
 			for (int i = 0; i < behaviours.Count; i++)
 			{
 				var b = behaviours[i];
@@ -113,7 +121,7 @@ namespace UnityEngine
 				{
 					var (a, p) = boxes[i];
 					var (b, q) = boxes[j];
-					if (a.go == b.go || p[0] >= q[3] || q[0] >= p[3] || p[1] >= q[4] || q[1] >= p[4] || p[2] >= q[5] || q[2] >= p[5]) continue;
+					if (a.go == b.go || !(a.isTrigger || b.isTrigger) || p[0] >= q[3] || q[0] >= p[3] || p[1] >= q[4] || q[1] >= p[4] || p[2] >= q[5] || q[2] >= p[5]) continue;
 					now.Add((a, b));
 					if (contacts.Contains((a, b))) continue;
 					a.go.SendMessage("OnTriggerEnter", b, SendMessageOptions.DontRequireReceiver);
@@ -187,9 +195,9 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var g in objects.ToArray()) if (g.tr.p is null) Kill(g);
-			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); doomed.Clear(); loads.Clear(); contacts.Clear(); builders.Clear();
+			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); doomed.Clear(); loads.Clear(); contacts.Clear(); builders.Clear(); later.Clear();
 			fallback = null; scene = ""; hold = frame = 0;
-			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
+			Time.time = Time.deltaTime = Time.unscaledTime = 0;
 			Time.timeScale = 1;
 			Input.keys.Clear(); Input.all = new Touch[0]; Input.acceleration = default;
 			SceneManager.Clear();

@@ -20,7 +20,6 @@ namespace UnityEngine
 			get => this is Component c ? c.go._name : _name;
 			set { if (this is Component c) c.go._name = value; else _name = value; }
 		}
-		public int GetInstanceID() => id;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 		public override bool Equals(object other) => base.Equals(other);
 		public override int GetHashCode() => id;
@@ -33,9 +32,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original) => Make(original, null, null, default);
 		public static T Instantiate<T>(T original) where T : Object => (T)Make(original, null, null, default);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Make(original, parent, null, default);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Make(original, null, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Make(original, parent, position, rotation);
 
 		public static void Destroy(Object obj, float t = 0) { if (obj) EngineHost.doomed.Add((obj, Time.time + t)); }
 		public static void DestroyImmediate(Object obj) => EngineHost.Kill(obj);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform p;
 		internal List<Transform> kids = new List<Transform>();
@@ -53,7 +53,6 @@ namespace UnityEngine
 
 		public int childCount => kids.Count;
 		public Transform GetChild(int index) => kids[index];
-		public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
 		public Transform Find(string n)
 		{
 			var t = this;
