@@ -18,23 +18,20 @@ public class UserController : MonoBehaviour
 	public int Coins
 	{
 		get { return PlayerPrefs.GetInt("coins", 0); }
-		set
-		{
-			int delta = value - Coins;
-			PlayerPrefs.SetInt("coins", value);
-			if (UserCoinsChanged != null) UserCoinsChanged(delta);
-		}
+		set { Store("coins", value, UserCoinsChanged); }
 	}
 
 	public int Stars
 	{
 		get { return PlayerPrefs.GetInt("stars", 0); }
-		set
-		{
-			int delta = value - Stars;
-			PlayerPrefs.SetInt("stars", value);
-			if (UserStarsChanged != null) UserStarsChanged(delta);
-		}
+		set { Store("stars", value, UserStarsChanged); }
+	}
+
+	private void Store(string key, int value, Action<int> changed)
+	{
+		int delta = value - PlayerPrefs.GetInt(key, 0);
+		PlayerPrefs.SetInt(key, value);
+		if (changed != null) changed(delta);
 	}
 
 	public int Score
