@@ -54,11 +54,9 @@ public class DebugSettings : LevelSettings
     {
         get
         {
-            int resultScore = 50;
-            // On failed parse TryParse resets resultScore to 0; the starting 50 is overwritten,
-            // not kept as a fallback.
-            Int32.TryParse(maxScore.text, out resultScore);
-            return resultScore;
+            // Text that doesn't parse keeps the starting 50.
+            int resultScore;
+            return Int32.TryParse(maxScore.text, out resultScore) ? resultScore : 50;
         }
     }
 
@@ -66,10 +64,9 @@ public class DebugSettings : LevelSettings
     {
         get
         {
-            // As with MaxScore, a failed parse yields 0, not 1.
-            int value = 1;
-            Int32.TryParse(penaltyRate.text, out value);
-            return value;
+            // As with MaxScore, text that doesn't parse keeps the starting 1.
+            int value;
+            return Int32.TryParse(penaltyRate.text, out value) ? value : 1;
         }
     }
 

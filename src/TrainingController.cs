@@ -444,8 +444,8 @@ public class TrainingController : GameplayController
       // Up to four notes may be skipped from here.
       settings.MaxSkipNotes = 4;
       speed = trainSpeed;
-      ShowReaction(mark, LocalizationManager.Instance.GetText("tutorial_step4"));      
       MarkStep(2);
+      ShowReaction(mark, LocalizationManager.Instance.GetText("tutorial_step4"));      
       Rewind(10, false);
     }
     else if (noteCounter == 20) 
@@ -483,8 +483,8 @@ public class TrainingController : GameplayController
         notesToStar = (int)(tune.LastMelodyId * 0.9 / 3);
         player.GetComponent<PlayerController>().NotesToStar = notesToStar;
         
-        ShowReaction(mark, LocalizationManager.Instance.GetText("tutorial_step6"));
         MarkStep(4);
+        ShowReaction(mark, LocalizationManager.Instance.GetText("tutorial_step6"));
         Rewind(30, false);
       } 
       else 

@@ -188,11 +188,12 @@ public static partial class Scenes
 		e.authorName = Text("EndAuthor", s);
 		e.record = Text("EndRecord", s);
 		e.practice = Text("EndPractice", s);
-		e.nextSong = Text("EndNextSong", s);
 		e.stars = Stars("EndStar", s, 3);
 		e.btnShare = Button("ShareButton", s, gui, "ShareScore", "share");
 		e.btnRepeat = Button("RepeatButton", s, gui, "RestartAction", "restart");
 		e.btnNext = Button("NextButton", s, () => gui.MenuAction(true), "next");
+		// The next song's name is shown and hidden with the Next button.
+		e.nextSong = Text("EndNextSong", e.btnNext.transform);
 		e.btnMenu = Button("MenuButton", s, () => gui.MenuAction(true), "menu");
 		e.btnContinue = Button("ContinueButton", s, gui, "ContinueAction", "continue");
 		e.btnTryAgain = Button("TryAgainButton", s, gui, "RestartAction", "restart");
@@ -209,6 +210,8 @@ public static partial class Scenes
 		var cd = gui.countCtrl = Make<CountdownController>("Countdown", canvas, true);
 		cd.slides = new[] { Image("Count3", cd.transform), Image("Count2", cd.transform), Image("Count1", cd.transform) };
 		cd.gameObject.SetActive(false);
+		foreach (var b in canvas.GetComponentsInChildren<Button>(true))
+			b.onClick.AddListener(() => gui.PlayGUISound(SoundKeys.uiconfirm));
 		return gui;
 	}
 }

@@ -33,7 +33,8 @@ public static partial class Scenes
 
 		// Page 0 is the first run's intro; its button opens the song carousel.
 		var intro = Page<MenuPage>("IntroPage", canvas, true);
-		Button("PlayButton", intro.transform, () => { mm.ShowIntro(false); lm.Run(); }, "start");
+		// ShowIntro translates no label of this page: the button keeps the text the editor gave it.
+		Button("PlayButton", intro.transform, () => { mm.ShowIntro(false); lm.Run(); }, "start").GetComponent<TextMeshProUGUI>().text = "Start";
 
 		var settings = Page<MenuPage>("SettingsPage", canvas);
 		settings.closeOnBack = true;
@@ -142,6 +143,7 @@ public static partial class Scenes
 		b.pressActions = new UnityEvent();
 		b.releaseActions = new UnityEvent();
 		b.pressActions.AddPersistentListener(card, method);
+		b.pressActions.AddPersistentListener(card, "PlayGUISound", SoundKeys.uiconfirm);
 		b.gameObject.SetActive(false);
 		return b.gameObject;
 	}

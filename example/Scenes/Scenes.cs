@@ -47,8 +47,9 @@ public static partial class Scenes
 	{
 		var canvas = Canvas("TestCanvas", null);
 		var ts = canvas.gameObject.AddComponent<TestSceneScript>();
-		Button("ToMenuButton", canvas, ts, "ToMenu", "menu");
-		Button("TestSoundButton", canvas, ts, "TestSound");
+		// No page translates these labels: they keep the text the editor gave them.
+		Button("ToMenuButton", canvas, ts, "ToMenu", "menu").GetComponent<TextMeshProUGUI>().text = "Menu";
+		Button("TestSoundButton", canvas, ts, "TestSound").GetComponent<TextMeshProUGUI>().text = "Test sound";
 		var g = Go("MeshGenerator", null);
 		g.AddComponent<MeshFilter>();
 		g.AddComponent<MeshRenderer>();

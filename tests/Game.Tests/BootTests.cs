@@ -15,6 +15,7 @@ public class BootTests : GameTest
 		Assert.Equal("5,000", Text("Coins"));
 		Assert.Equal("5", Text("Stars", "TopBar"));
 		Assert.Equal(1, PlayerPrefs.GetInt("init_reward", 0));
+		Assert.Equal("Start", Text("PlayButton"));
 		Click("PlayButton");
 		Assert.False(Active("IntroPage"));
 		Assert.True(Active("TopBar"));
@@ -28,6 +29,7 @@ public class BootTests : GameTest
 		Wait(1);
 		Assert.Equal("test", Scene);
 		Assert.False(Active("LoadingScreen"));
+		Assert.Equal("Menu", Text("ToMenuButton"));
 		Click("ToMenuButton");
 		Wait(5);
 		Assert.Equal("menu", Scene);

@@ -98,7 +98,9 @@ public class LevelTests : GameTest
 	public void PausedLevelWaitsAndResumesWhereItWas()
 	{
 		PlayJingleBells();
+		AndroidNativeAudio.Played.Clear();
 		Click("PauseButton");
+		Assert.Equal(new[] { "sounds/gui/1.wav" }, AndroidNativeAudio.Played);
 		Wait(1);
 		Assert.True(Active("PauseScreen"));
 		Assert.False(Active("TopPanel"));

@@ -197,6 +197,6 @@ public class RulesTests : GameTest
 		settings.fixedSpeed = 0.7f;
 		Assert.Equal(0.7f, settings.SpeedRatio);
 		Set("MaxScoreInput", "lots");
-		Assert.Equal(0, settings.MaxScore);
+		Assert.Equal(50, settings.MaxScore);
 	}
 }

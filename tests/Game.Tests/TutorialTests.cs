@@ -8,7 +8,9 @@ public class TutorialTests : GameTest
 	{
 		Menu();
 		Expand("level_Tutorial");
+		AndroidNativeAudio.Played.Clear();
 		Click("StartButton", "level_Tutorial");
+		Assert.Contains("sounds/gui/1.wav", AndroidNativeAudio.Played);
 		Wait(2);
 		Assert.Equal("tutorial", Scene);
 		Assert.Equal("Welcome! Press start to learn to play.", Text("TutorialMessage"));
