@@ -489,7 +489,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
             asyncOp = null;
         }
         else
-            SceneManager.LoadSceneAsync(levelName);
+            asyncOp = SceneManager.LoadSceneAsync(levelName);
         StartCoroutine(LoadProgress());
     }
 
@@ -586,6 +586,11 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
     {
 		AssetBundle bundle=null;
 		if (url==string.Empty) {
+			// The menu already holds thumb_std as a shared bundle, and a bundle loads only once.
+			if ((bundle=GetSharedBundle("thumb_std"))!=null) {
+				callback(bundle.LoadAsset<Texture>(envName));
+				yield break;
+			}
 			url = LocalBundlePath + "/thumb_std";
         }
         if (!Uri.IsWellFormedUriString(url, UriKind.Absolute))
@@ -639,17 +644,30 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
             sceneUrl = "scenes_std";
         if (!CheckURL(sceneUrl))
             sceneUrl = Path.Combine(LocalBundlePath, sceneUrl);
+        bool failed = false;
         yield return StartCoroutine(DownloadAndCacheAsync(sceneUrl, (sceneBundle, ex) =>
         {
             ClearDownloadProgress(sceneUrl);
 			LoadingScreen.SetProgress(1f);
+            // A song whose scene can't be had goes back to the menu, saying why.
+            if (failed = ex != null && !targetSceneName.Equals("menu"))
+                return;
 
             if (!sceneBundles.ContainsKey(targetSceneName))
                 sceneBundles.Add(targetSceneName, sceneBundle);
             else sceneBundles[targetSceneName] = sceneBundle;
 
         }));
-        SceneManager.LoadSceneAsync(targetSceneName);
+        if (failed)
+        {
+            toast.DefaultPosition();
+            toast.Show(LocalizationManager.Instance.GetText("internet_connection", string.Empty), 4f);
+            CurrentSong = null;
+            targetSceneName = "menu";
+            LevelWasLoaded(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+            yield break;
+        }
+        asyncOp = SceneManager.LoadSceneAsync(targetSceneName);
     }
     #endregion
 

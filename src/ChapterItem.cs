@@ -67,7 +67,7 @@ public class ChapterItem : LevelItem
 
         GetComponent<Animator>().Play("showInfo_hourglass");
         // The start button appears one second later so the hourglass animation can play first.
-        StartCoroutine(Invocation.ExecuteAfterTime(1f, () => { startButton.gameObject.SetActive(true); }));
+        StartCoroutine(Invocation.ExecuteAfterTime(1f, () => { startButton.gameObject.SetActive(activated); }));
         GetComponent<BoxCollider>().enabled = false;
 
         // Only one item stays expanded; the previous selection is collapsed before this one takes

@@ -71,8 +71,10 @@ public class DialogController : MonoBehaviour
         });
         s_animation.Play();
 
-        // Pushed on Show and popped in Hide, so each completed Show and Hide must pair up.
-        MainMenu.crumbs.Push(page);
+        // Pushed on Show and popped in Hide, so each completed Show and Hide must pair up; a Show
+        // during the intro finds the page already on top.
+        if (MainMenu.crumbs.Count == 0 || MainMenu.crumbs.Peek() != page)
+            MainMenu.crumbs.Push(page);
     }
 
     public void Hide()

@@ -296,7 +296,7 @@ public class GUIController : MonoBehaviour
             if (endScreen.Shown && !result.Cancelled && result.Error == null)
             {
                 Answers.LogShare("facebook", "score", LocalizationManager.Instance.CurrentLanguage);
-                endInfo.Score += LevelRef.LevelScore += 1000;
+                endInfo.Score = LevelRef.LevelScore += 1000;
                 endInfo.SetLevelScore(LevelRef.LevelScore);
                 // The double offer stays available only while the score is at or below the
                 // doubleLimit setting, which defaults to 2000.

@@ -173,7 +173,8 @@ public class LevelController : GameplayController
 
 	public override void SetLastNoteTime(float value, bool affectsSpeed, string debug = "")
 	{
-		if (settings.IsAdaptiveTempo && affectsSpeed && prevNoteSeconds != 0f)
+		// Notes of one chord arrive in the same frame and give no pace.
+		if (settings.IsAdaptiveTempo && affectsSpeed && prevNoteSeconds != 0f && Time.time > prevNoteSeconds)
 		{
 			// Ratio of the player's pace to the current speed: note-time gap over real seconds
 			// between the two notes, divided by speed.
@@ -330,11 +331,12 @@ public class LevelController : GameplayController
 		int num = 4;
 		int num2 = tune.LastMelodyId / 2;
 		// For example LastMelodyId 80 gives a half of 40 and parts of 10; 15 notes collected gives
-		// 2/4. If LastMelodyId is below 8 the part size is 0 and the division throws.
+		// 2/4. A half not divisible by 4 leaves a short fifth part, which still counts 4/4. If
+		// LastMelodyId is below 8 the part size is 0 and the division throws.
 		int num3 = num2 / num;
 		if (notes < num2)
 		{
-			int num4 = notes / num3 + 1;
+			int num4 = Mathf.Min(notes / num3 + 1, num);
 			return (float)num4 / (float)num;
 		}
 		return 1f;

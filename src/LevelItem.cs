@@ -89,6 +89,9 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 		UserController.Instance.UserCoinsChanged -= UpdateDownloadState;
 
 		TweenerHelper.KillSafe(t_shake);
+		// The download coroutines stop with the card, so its hold on downloads ends here.
+		if (downloading)
+			BundleManager.Instance.InDownload = downloading = false;
 	}
 
 	public void SetScrollMaterial(int chapter, LevelMenu lvlMenu = null)

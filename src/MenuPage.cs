@@ -106,7 +106,7 @@ public class MenuPage : MonoBehaviour
         prevPos = pos;
 
         // Only the top page of the stack closes on Escape.
-        if (closeOnBack && Input.GetKey(KeyCode.Escape) && MainMenu.crumbs.Peek() == gameObject.GetComponent<MenuPage>())
+        if (closeOnBack && Input.GetKeyDown(KeyCode.Escape) && MainMenu.crumbs.Peek() == gameObject.GetComponent<MenuPage>())
         {
             Hide();
         }
@@ -160,10 +160,10 @@ public class MenuPage : MonoBehaviour
         inTransition = true;
         var time = 0.3F;
 
-        //wait until the fade animation finished
+        // A running fade gives way to the new one.
         if (tVisibility != null && tVisibility.IsActive())
         {
-            return;
+            tVisibility.Kill();
         }
 
         // Showing activates and translates the page first and reveals children after the fade.

@@ -254,14 +254,13 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 
             // Both counters must pass 50 before a marker is placed, so markers sit at least 50
             // units along the path. Only diff resets, so diffInterval stays above 50 after the
-            // first one.
-            if (diff > 50f && diffInterval > 50f)
+            // first one. A marker needs a previous point, so none goes on the first segment.
+            if (diff > 50f && diffInterval > 50f && i > 0)
             {
                 GameObject lineObject = playerRef.levelRef.GetLineObject();
                 if (lineObject != null)
                 {
-                    // Reads points[i - 1], so this depends on the first segments together covering
-                    // no more than 50 units; a first segment over 50 would index -1.
+                    // Reads points[i - 1].
                     lineObject.transform.position = points[i - 1][0] + points[i - 1][1];
                     lineObject.transform.LookAt(points[i][0], points[i - 1][1]);
                     lineObject.transform.SetParent(bindModel.transform, true);
@@ -336,11 +335,11 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 			
 			bindMesh.uv = uvData;
 			
-			// Normals are recalculated before triangles are assigned, then replaced inside
+			bindMesh.triangles = lineTriangles.ToArray();
+
+			// Normals are recalculated once the triangles are set, then replaced inside
 			// DoubleSide, which reads them again.
 			bindMesh.RecalculateNormals();
-			
-			bindMesh.triangles = lineTriangles.ToArray();
 
 			DoubleSide(bindMesh);
 			

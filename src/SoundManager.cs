@@ -27,10 +27,10 @@ public class SoundManager : MonoBehaviour {
 	private Queue<AndroidQueueElement> androidSoundQueue;
 	public bool BgEnabled {
 		set {
-			// Assigns the field and branches on the new value; true resumes the paused clip, false
-			// pauses it.
+			// Assigns the field and branches on the new value; true resumes the paused clip (or
+			// starts one that never played), false pauses it.
 			if (bgEnabled = value) {
-				bgSource.UnPause ();
+				if (bgSource.time > 0f) bgSource.UnPause (); else bgSource.Play ();
 			} else {
 				StopBGSound ();
 			}
@@ -119,7 +119,7 @@ public class SoundManager : MonoBehaviour {
 			Time.time >= androidSoundQueue.Peek().time) {
 			var cl = androidSoundQueue.Dequeue();
 			AndroidNativeAudio.play(cl.index, cl.volume, 
-				-1f, 1, 0, 1f);
+				-1f, cl.priority, 0, 1f);
 		}
 	}
 
@@ -147,8 +147,8 @@ public class SoundManager : MonoBehaviour {
 		while (toneId < 0)
 			toneId += 12;
 
-		// level down on global volume - main sound source
-		volume *= 0.5f * globalVolume;
+		// level down - main sound source; the global volume is applied on play
+		volume *= 0.5f;
 
 		if (delay > 0) {
 			androidSoundQueue.Enqueue(new AndroidQueueElement(Time.time + delay, volume*globalVolume, androidSounds[toneId],

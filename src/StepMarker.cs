@@ -42,6 +42,7 @@ public class StepMarker : MonoBehaviour
         if (t_blinking != null)
         {
             TweenerHelper.KillSafe(t_blinking);
+            blinker.gameObject.SetActive(false);
         }
 
         baseObject.GetComponent<Image>().color = new Color(1, 1, 1, 0.5f);
@@ -68,7 +69,8 @@ public class StepMarker : MonoBehaviour
                 blinker.color = Color.white;
 
                 // Infinite yoyo loop, so the tween never completes by itself and has to be killed;
-                // IsBlinking reads it as active until then.
+                // IsBlinking reads it as active until then. A running one is killed first.
+                TweenerHelper.KillSafe(t_blinking);
                 t_blinking =
                     blinker.DOFade(0f, 0.5f)
                     .SetLoops(-1, LoopType.Yoyo);

@@ -174,7 +174,7 @@ public class Track : MonoBehaviour {
         prevPoint = GetPoint(prevIndex, 2);
 
         nextPoint =
-            GetPoint(nextIndexAbsolute = nextIndex = (++index), 2);
+            GetPoint(nextIndex = ValidatePoint(nextIndexAbsolute = ++index), 2);
 
         // The look target is lookDistance points ahead, wrapping around; e.g. 30 ahead of index 95
         // in 100 edges gives 25.

@@ -241,8 +241,8 @@ public class TrainingController : GameplayController
     if (noteCounter >= 10) 
     {
       // prevNoteSeconds is 0 after a mistake or reset, so the first hit after one only records its
-      // time.
-      if (affectsSpeed && prevNoteSeconds != 0f) 
+      // time, as does a second note in the same frame.
+      if (affectsSpeed && prevNoteSeconds != 0f && Time.time > prevNoteSeconds) 
       {
         var userAccel = (value - lastNoteTime) / (Time.time - prevNoteSeconds) / speed;
         float accelSpeed = userAccelRatio < userAccel ? 0.3f : 0.3f;
@@ -275,17 +275,17 @@ public class TrainingController : GameplayController
     {
       SoundManager.Instance.PlayMistakeSound(2, 0.5f);
     }
-    // Before note 10, a mistake counts toward the step and rewinds to the step's start (0 or 5);
+    // Before note 10, a mistake counts toward the step and rewinds to the step's start (0, 4 or 5);
     // after that it costs stars and score.
     if(noteCounter < 10)
     {
       noteCounter++;
-      // After the counter increment, a value above 4 means the mistake was in the step beginning
-      // at note 5.
+      // After the counter increment, 5 means the mistake was step two's single note (index 4)
+      // and a value above 5 one in the step beginning at index 5.
       if(noteCounter > 4)
       {
-        fromPrev = 5;
-        expl = LocalizationManager.Instance.GetText("tutorial_step3");     
+        fromPrev = noteCounter > 5 ? 5 : 4;
+        expl = LocalizationManager.Instance.GetText(noteCounter > 5 ? "tutorial_step3" : "tutorial_step2");     
       }
       guiController.ShowLastScoreAnimation(-10, notePos, player.GetComponent<PlayerController>().cam);
 

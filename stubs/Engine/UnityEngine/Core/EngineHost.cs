@@ -185,7 +185,7 @@ namespace UnityEngine
 					catch (Exception e) { Log(e); }
 		}
 
-		public static void SetKey(KeyCode key, bool down) { if (down) Input.keys.Add(key); else Input.keys.Remove(key); }
+		public static void SetKey(KeyCode key, bool down) { if (!down) Input.keys.Remove(key); else if (Input.keys.Add(key)) Input.downFrame[key] = frame + 1; }
 		public static void SetTouches(params Touch[] touches) => Input.all = touches;
 		public static void SetAcceleration(Vector3 acceleration) => Input.acceleration = acceleration;
 		public static void ApplicationPause(bool paused) => All("OnApplicationPause", paused);

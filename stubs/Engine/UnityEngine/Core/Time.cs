@@ -16,7 +16,9 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 		internal static Touch[] all = new Touch[0];
+		internal static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
 		public static bool GetKey(KeyCode key) => keys.Contains(key);
+		public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && downFrame.TryGetValue(key, out int f) && f == EngineHost.frame;
 		public static Touch[] touches => (Touch[])all.Clone();
 		public static Vector3 acceleration { get; internal set; }
 	}
