@@ -396,8 +396,8 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 			downloadPriceText2.text = string.Format("/{0}", row.DownloadPrice);
 			downloadPriceText2.font = LocalizationManager.Instance.GetFont();
 			// The fill shrinks as stars approach the price: 0.8 at zero stars, 0 at the price. A
-			// zero price divides by zero.
-			downloadFillMat.SetFloat("_thresholdY", (1f - (float)(levelMenu.TotalStars + UserController.Instance.Stars) / (float)row.DownloadPrice) * 0.8f);
+			// zero price is reached at once.
+			downloadFillMat.SetFloat("_thresholdY", row.DownloadPrice > 0 ? (1f - (float)(levelMenu.TotalStars + UserController.Instance.Stars) / (float)row.DownloadPrice) * 0.8f : 0f);
 			ShowObjects();
 		}
 	}

@@ -66,6 +66,8 @@ public class MenuPage : MonoBehaviour
 
     private bool inTransition;
 
+    private static int backFrame = -1;
+
     // Use this for initialization
     private void Awake()
     {
@@ -105,9 +107,11 @@ public class MenuPage : MonoBehaviour
 
         prevPos = pos;
 
-        // Only the top page of the stack closes on Escape.
-        if (closeOnBack && Input.GetKeyDown(KeyCode.Escape) && MainMenu.crumbs.Peek() == gameObject.GetComponent<MenuPage>())
+        // Only the top page of the stack closes on Escape, once a press: the page below, which
+        // becomes the top in the same frame, stays.
+        if (closeOnBack && Input.GetKeyDown(KeyCode.Escape) && backFrame != Time.frameCount && MainMenu.crumbs.Peek() == gameObject.GetComponent<MenuPage>())
         {
+            backFrame = Time.frameCount;
             Hide();
         }
     }
@@ -128,7 +132,9 @@ public class MenuPage : MonoBehaviour
             return;
         }
 
-        MainMenu.crumbs.Push(gameObject.GetComponent<MenuPage>());
+        // A page already on top is not pushed again, so one Hide still takes it off.
+        if (MainMenu.crumbs.Count == 0 || MainMenu.crumbs.Peek() != this)
+            MainMenu.crumbs.Push(gameObject.GetComponent<MenuPage>());
         ChangeVisibility(true);
     }
 

@@ -24,6 +24,7 @@ public static partial class Scenes
 			m.redMarker = Go(m.name + "Red", m.transform, true);
 			m.greenMarker = Go(m.name + "Green", m.transform, true);
 			m.blinker = Image(m.name + "Blink", m.transform);
+			m.blinker.gameObject.SetActive(false);
 		}
 	}
 

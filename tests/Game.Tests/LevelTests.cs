@@ -33,6 +33,12 @@ public class LevelTests : GameTest
 		Assert.Equal("jingbell", Scene);
 		Assert.Equal("1. Jingle Bells", Text("SongName"));
 		Assert.Equal("1", Text("LevelScore"));
+		// Two notes tapped in one frame give no pace, so the tempo goes on adapting.
+		Tap("note_0");
+		Wait(0.3f);
+		Tap("note_1");
+		Tap("note_2");
+		Assert.True(float.IsFinite(GameplayController.userAccelRatio));
 		TapAllNotes();
 		Wait(3);
 		Assert.True(Active("EndScreen"));

@@ -55,6 +55,12 @@ public class MenuTests : GameTest
 		Assert.True(Active("StartButton", "level_Jingle Bells"));
 		SwipeLeft();
 		Assert.False(Active("StartButton", "level_Jingle Bells"));
+		// A tile tapped and left within a second keeps its button hidden.
+		Click("chapter_1");
+		Program.Run("swipe right");
+		Wait(1.2f);
+		Assert.False(Active("StartButton", "chapter_1"));
+		SwipeLeft();
 		Expand("chapter_1");
 		Click("StartButton", "chapter_1");
 		Wait(1);
@@ -73,6 +79,9 @@ public class MenuTests : GameTest
 		Menu();
 		ToSecondChapter();
 		Expand(Ode);
+		int pages = MainMenu.crumbs.Count;
+		// A double tap opens one page, which one close takes off.
+		Click("UnlockButton", Ode);
 		Click("UnlockButton", Ode);
 		Wait(1);
 		bool pays = coins >= 1000;
@@ -93,7 +102,10 @@ public class MenuTests : GameTest
 			Assert.Equal(coins, Coins);
 			Assert.Contains(AndroidNativeAudio.Played, p => p.StartsWith("sounds/mistake/"));
 			Assert.True(Active("Lock", Ode) || Active("UnlockButton", Ode));
+			Click("StoreClose");
+			Wait(1);
 		}
+		Assert.Equal(pages, MainMenu.crumbs.Count);
 	}
 
 	[Fact]
@@ -115,6 +127,36 @@ public class MenuTests : GameTest
 		Expand(Green);
 		Assert.True(Active("StartButton", Green));
 		Assert.False(Active("DownloadButton", Green));
+		// A song whose cached copy is gone and can't be fetched leads back to the menu, saying why.
+		Online(false);
+		Caching.CleanCache();
+		Click("StartButton", Green);
+		Wait(5);
+		Assert.Equal("menu", Scene);
+		Assert.Equal("Check your internet connection", Text("ToastText"));
+	}
+
+	[Fact]
+	public void BackKeyClosesOnlyTheTopPageOncePerPress()
+	{
+		Menu();
+		Click("StoreButton");
+		Wait(1);
+		Click("SettingsButton");
+		Wait(1);
+		// Held for several frames, the press closes the settings and leaves the store below.
+		EngineHost.SetKey(KeyCode.Escape, true);
+		Wait(0.2f);
+		EngineHost.SetKey(KeyCode.Escape, false);
+		Wait(1);
+		Assert.False(Active("SettingsPage"));
+		Assert.True(Active("StorePage"));
+		// A press while the page still fades in closes it as well.
+		Click("SettingsButton");
+		Program.Run("key Escape");
+		Wait(1);
+		Assert.False(Active("SettingsPage"));
+		Assert.True(Active("StorePage"));
 	}
 
 	[Fact]

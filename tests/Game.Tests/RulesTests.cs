@@ -145,6 +145,10 @@ public class RulesTests : GameTest
 		sound.BgEnabled = false;
 		sound.PlayGUISound(1);
 		Assert.Equal(2, AndroidNativeAudio.Played.Count);
+		// The global volume scales a tone once: half of a half.
+		sound.GlobalVolume = 0.5f;
+		sound.PlayInstrument(10, 1, 0, 1, 0);
+		Assert.Equal(0.25f, AndroidNativeAudio.Volumes.Last());
 	}
 
 	[Fact]

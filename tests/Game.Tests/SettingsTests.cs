@@ -32,6 +32,11 @@ public class SettingsTests : GameTest
 		Assert.Equal(0f, Get<Scrollbar>("VolumeScrollbar").value);
 		Assert.Equal("한국어", Text("LangName"));
 		Assert.Equal("1. 징글벨", Text("Title", "level_Jingle Bells"));
+		// Music switched back on starts the tune that never played at this start.
+		Click("SettingsButton");
+		Wait(1);
+		Click("MusicSwitch");
+		Assert.True(SoundManager.Instance.GetComponent<AudioSource>().isPlaying);
 	}
 
 	[Theory]

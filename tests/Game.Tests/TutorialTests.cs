@@ -28,5 +28,13 @@ public class TutorialTests : GameTest
 		Assert.Equal("Great!", Text("Reaction"));
 		Wait(1);
 		Assert.Equal("Tap in time: quick taps score more.", Text("TutorialMessage"));
+		// A restart clears the marks and the blinking of step two; step one blinks again.
+		Assert.True(Active("Step2Blink"));
+		Click("PauseButton");
+		Wait(1);
+		Click("PauseRestartButton");
+		Wait(1);
+		Assert.False(Active("Step2Blink") || Active("Step1Green"));
+		Assert.True(Active("Step1Blink"));
 	}
 }

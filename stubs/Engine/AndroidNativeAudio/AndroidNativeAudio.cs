@@ -1,4 +1,4 @@
-// Stands in for the Android Native Audio plug-in (AndroidNativeAudio, the phone's sound pool): ids for loaded paths, and a record of what was played.
+// Stands in for the Android Native Audio plug-in (AndroidNativeAudio, the phone's sound pool): ids for loaded paths, and a record of what was played and how loud.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -6,10 +6,11 @@ using UnityEngine;
 public static class AndroidNativeAudio
 {
 	public static readonly List<string> Played = new List<string>();
+	public static readonly List<float> Volumes = new List<float>();
 	static readonly List<string> files = new List<string>();
 	static int streams;
 
-	static AndroidNativeAudio() { EngineHost.Resetting += () => { Played.Clear(); files.Clear(); streams = 0; }; }
+	static AndroidNativeAudio() { EngineHost.Resetting += () => { Played.Clear(); Volumes.Clear(); files.Clear(); streams = 0; }; }
 
 	public static void makePool(int maxStreams = 16) { }
 
@@ -25,6 +26,7 @@ public static class AndroidNativeAudio
 	{
 		if (fileID < 1 || fileID > files.Count) return 0;
 		Played.Add(files[fileID - 1]);
+		Volumes.Add(leftVolume);
 		return ++streams;
 	}
 }

@@ -10,6 +10,7 @@ namespace UnityEngine
 		public static float unscaledTime { get; internal set; }
 		public static float realtimeSinceStartup => unscaledTime;
 		public static float timeScale { get; set; } = 1;
+		public static int frameCount => EngineHost.frame;
 	}
 
 	public class Input
