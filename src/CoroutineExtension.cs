@@ -24,6 +24,15 @@ public static class CoroutineExtension
 	}
 
 	/// <summary>
+	/// Drops the owner's routines from every group, for an owner whose coroutines stopped while it
+	/// lives on (a deactivated object), so that its later groups don't wait for them.
+	/// </summary>
+	public static void LeaveGroups(this MonoBehaviour owner) {
+		foreach (List<MonoBehaviour> running in groups.Values)
+			running.RemoveAll(o => o == owner);
+	}
+
+	/// <summary>
 	/// Routines whose owner was destroyed no longer count, since their coroutines stopped with it.
 	/// </summary>
 	public static bool GroupProcessing(string group) {

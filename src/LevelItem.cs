@@ -81,6 +81,9 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 		LocalizationManager.LanguageLoaded += LanguageChanged;
 		// Coin changes refresh the download state, so the handler must be removed in OnDisable.
 		UserController.Instance.UserCoinsChanged += UpdateDownloadState;
+		// A download cut off while the card was hidden starts again.
+		if (downloading)
+			StartCoroutine(DownloadCoroutine());
 	}
 
 	void OnDisable()
@@ -89,9 +92,16 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 		UserController.Instance.UserCoinsChanged -= UpdateDownloadState;
 
 		TweenerHelper.KillSafe(t_shake);
-		// The download coroutines stop with the card, so its hold on downloads ends here.
+		// Hiding the card stops its download coroutines, so they no longer count in their group.
 		if (downloading)
-			BundleManager.Instance.InDownload = downloading = false;
+			this.LeaveGroups();
+	}
+
+	void OnDestroy()
+	{
+		// A download that goes with the card ends its hold on other downloads and level loads.
+		if (downloading)
+			BundleManager.Instance.InDownload = false;
 	}
 
 	public void SetScrollMaterial(int chapter, LevelMenu lvlMenu = null)
