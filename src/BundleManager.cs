@@ -256,7 +256,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
 			Debug.Log(string.Format("pianoflight: (Creating Songs) Null reference exception during parsing songs JSON:{0}", ex.Message));
             return null;
 		} catch (Exception ex) {
-			Debug.Log(string.Format("pianoflight: (Creating Songs) Unhandeled during parsing songs JSON:{0}", ex.Message));
+			Debug.Log(string.Format("pianoflight: (Creating Songs) Unhandled during parsing songs JSON:{0}", ex.Message));
             return null;
 		}
 
@@ -306,7 +306,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
     void Start()
     {
         SoundManager.Instance.BgEnabled = PlayerPrefs.GetInt("bgSoundEnabled", 1) == 1;
-        SoundManager.Instance.MistakeEnadled = PlayerPrefs.GetInt("missSoundEnabled", 1) == 1;
+        SoundManager.Instance.MistakeEnabled = PlayerPrefs.GetInt("missSoundEnabled", 1) == 1;
         SoundManager.Instance.GlobalVolume = PlayerPrefs.GetFloat("volume", 1f);
 
         UserController.Instance.Auth();
@@ -332,7 +332,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
         Appodeal.initialize(appKey, Appodeal.REWARDED_VIDEO | 1);
     }
 
-    public IEnumerator ShowAd(int adType, System.Action<bool> callback = null, string palcement = "", float delay = 0f, bool silent = false)
+    public IEnumerator ShowAd(int adType, System.Action<bool> callback = null, string placement = "", float delay = 0f, bool silent = false)
     {
         if (!(isShowingAd = Appodeal.isLoaded(adType)))
         {
@@ -345,10 +345,10 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
         yield return new WaitForSecondsRealtime(delay);
         SoundManager.Instance.StopBGSound();
         bool res;
-        if (palcement.Equals(string.Empty))
+        if (placement.Equals(string.Empty))
             res = Appodeal.show(adType);
         else
-            res = Appodeal.show(adType, palcement);
+            res = Appodeal.show(adType, placement);
         if (!(isShowingAd = res) && !silent)
             Instance.toast.Show(LocalizationManager.Instance.GetText("no_connection", string.Empty), 3f);
         while (isShowingAd && res)
@@ -359,8 +359,8 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
             callback(res);
     }
 
-    public void ShowAdRewarded(System.Action<bool> callback=null, string palcement="") {
-        StartCoroutine(ShowAd(Appodeal.REWARDED_VIDEO, callback, palcement));
+    public void ShowAdRewarded(System.Action<bool> callback=null, string placement="") {
+        StartCoroutine(ShowAd(Appodeal.REWARDED_VIDEO, callback, placement));
     }
 
     #region Shared Functions
@@ -368,7 +368,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
 	/// Finds the shared bundle with asset  called 'name'
 	/// </summary>
 	/// <returns><c>true</c>, if shared bundle with asset was found, <c>false</c> otherwise.</returns>
-	public bool FindSharedBundleWIthAsset(string name, out AssetBundle bundle) {
+	public bool FindSharedBundleWithAsset(string name, out AssetBundle bundle) {
 		bundle=null;
 		if (name==null || name.Equals(string.Empty)) return false;
 		foreach(AssetBundle b in sharedBundles.Values) {
@@ -429,7 +429,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
 	}
 
 	/// <summary>
-	/// Gets server setting value (Stirng)
+	/// Gets server setting value (String)
 	/// </summary>
 	/// <returns>The setting.</returns>
 	public static string GetSetting(string name, string def="") {
@@ -535,7 +535,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
     /// </summary>
     /// <param name="name">Name.</param>
     /// <param name="isTotal">If set to <c>true</c> is total.</param>
-    public void ReleaseSecene(string name, bool isTotal) {
+    public void ReleaseScene(string name, bool isTotal) {
 		ReleaseBundle(sceneBundles, name, isTotal);
 	}
 

@@ -82,17 +82,17 @@ public class DebugSettings : LevelSettings
 
     public void SkipChanged()
     {
-        maxSkipNotes.text = ControllIntInput(maxSkipNotes.text).ToString();
+        maxSkipNotes.text = ControlIntInput(maxSkipNotes.text).ToString();
     }
 
     public void PenaltyChanged()
     {
-        penaltyRate.text = ControllIntInput(penaltyRate.text).ToString();
+        penaltyRate.text = ControlIntInput(penaltyRate.text).ToString();
     }
 
     public void InitialScoreChanged()
     {
-        initialScore.text = ControllIntInput(initialScore.text).ToString();
+        initialScore.text = ControlIntInput(initialScore.text).ToString();
     }
 
     public void UpdateDistanceBar()
@@ -109,7 +109,7 @@ public class DebugSettings : LevelSettings
     /// <summary>
     /// Turns the text into an integer of at least 1; empty or non-numeric input becomes 1.
     /// </summary>
-    int ControllIntInput(string newValStr)
+    int ControlIntInput(string newValStr)
     {
         int newVal = 0;
         Int32.TryParse(newValStr, out newVal);

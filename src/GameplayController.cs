@@ -111,7 +111,7 @@ public abstract class GameplayController : MonoBehaviour
 		prevNoteSeconds = lastNoteTime = 0f;
 		nextNotePos = progress = levelScore = 0;
 		trackLength = 0f;
-		for (int i = start; i < start + track.Lenght; i++)
+		for (int i = start; i < start + track.Length; i++)
 		{
 			trackLength += Vector3.Distance(track.GetPoint(i, 2), track.GetPoint(i + 1, 2));
 		}
@@ -202,7 +202,7 @@ public abstract class GameplayController : MonoBehaviour
 			b = track.GetPoint(++i + 1, 2);
 		}
 		point = Vector3.MoveTowards(a, b, dist);
-		return Quaternion.LookRotation(b - a, (track.isUp ? 1 : -1) * track.Normal((i + 1) % track.Lenght, 2));
+		return Quaternion.LookRotation(b - a, (track.isUp ? 1 : -1) * track.Normal((i + 1) % track.Length, 2));
 	}
 
 	/// <summary>
@@ -218,7 +218,7 @@ public abstract class GameplayController : MonoBehaviour
 		// A bar binds only notes still waiting to be tapped; if one was tapped before the bar came, or
 		// is not back yet after a rewind, the note comes without the bar.
 		if (pos.bindNotesInd != null && !pos.bindNotesInd.TrueForAll(i => noteObjects[i] && noteObjects[i].gameObject.activeSelf
-			&& noteObjects[i].note.melodyId == i && !noteObjects[i].IsPressed && !noteObjects[i].IsDeath))
+			&& noteObjects[i].note.melodyId == i && !noteObjects[i].IsPressed && !noteObjects[i].IsDying))
 		{
 			pos = new NotePosition { timeScaled = pos.timeScaled, timeWithLongs = pos.timeWithLongs, pos = pos.pos, ctrlPos = pos.ctrlPos, tailLen = pos.tailLen };
 		}

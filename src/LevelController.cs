@@ -74,7 +74,7 @@ public class LevelController : GameplayController
 		base.StartCoroutine(BundleManager.Instance.ReleaseResources(false, delegate
 		{
 			Resources.UnloadUnusedAssets();
-			BundleManager.Instance.ReleaseSecene(BundleManager.Instance.CurrentSong.SceneName, false);
+			BundleManager.Instance.ReleaseScene(BundleManager.Instance.CurrentSong.SceneName, false);
 			// Keeps the current camera pose so the player can be put back here after the track
 			// sets it, then tweened to the start point during the countdown.
 			Vector3 viewPos = player.transform.position;

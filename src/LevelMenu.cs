@@ -149,7 +149,7 @@ public class LevelMenu : MonoBehaviour
 	public void CalculateStars()
 	{
 		TotalStars = items.Where(i => i.IsPlayable).Sum(i => PlayerPrefs.GetInt(BundleManager.TrimSongName(i.Row.Name) + "_stars", 0));
-		menu.TotlaStars = TotalStars + UserController.Instance.Stars;
+		menu.TotalStars = TotalStars + UserController.Instance.Stars;
 		foreach (var i in items)
 			i.UpdateDownloadState();
 	}

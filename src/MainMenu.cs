@@ -36,7 +36,7 @@ public class MainMenu : MonoBehaviour
     /// <summary>
     /// Write-only: both star labels always get the same string.
     /// </summary>
-    public int TotlaStars
+    public int TotalStars
     {
         set
         {
@@ -125,7 +125,7 @@ public class MainMenu : MonoBehaviour
 
         volumeBar.value = SoundManager.Instance.GlobalVolume;
         bgSwitch.State = SoundManager.Instance.BgEnabled;
-        mistakeSwitch.State = SoundManager.Instance.MistakeEnadled;
+        mistakeSwitch.State = SoundManager.Instance.MistakeEnabled;
         bgSwitch.StateChanged += BgSwitchChanged;
         mistakeSwitch.StateChanged += MistakeSwitchChanged;
         RefreshVolumeText();
@@ -186,7 +186,7 @@ public class MainMenu : MonoBehaviour
             StartCoroutine(BundleManager.Instance.ReleaseResources(false, () =>
             {
                 Resources.UnloadUnusedAssets();
-                BundleManager.Instance.ReleaseSecene("menu", false);
+                BundleManager.Instance.ReleaseScene("menu", false);
                 BundleManager.Instance.ShowLoading = false;
             }));
 
@@ -360,7 +360,7 @@ public class MainMenu : MonoBehaviour
             cheatCounter++;
         }
         var isEnable = mistakeSwitch.State;
-        SoundManager.Instance.MistakeEnadled = isEnable;
+        SoundManager.Instance.MistakeEnabled = isEnable;
         PlayerPrefs.SetInt("missSoundEnabled", isEnable ? 1 : 0);
     }
 
@@ -430,14 +430,14 @@ public class MainMenu : MonoBehaviour
     private static int runCounter = 0;
     private static int cheatCounter = 0;
 
-    public IEnumerator AnimateCoins(Vector2 pos, int count, int summ, string animName, int soundId)
+    public IEnumerator AnimateCoins(Vector2 pos, int count, int sum, string animName, int soundId)
     {
         // Coins are already updated when this runs, so counting starts from the old total.
-        var original = UserController.Instance.Coins - summ;
+        var original = UserController.Instance.Coins - sum;
         coinsMain.text = CoinsToString(original);
         // Integer division, so the steps can fall short. For example, 1003 over 5 gives 200 per
         // step, and the last step shows original+800. The final line sets the exact total.
-        var part = summ / count;
+        var part = sum / count;
 
         for (var i = 0; i < count; ++i)
         {

@@ -128,7 +128,7 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 		}
 	} 
 
-	public bool IsDeath 
+	public bool IsDying 
 	{
 		get
 		{

@@ -10,7 +10,7 @@ public class SoundManager : MonoBehaviour {
 	// background sounds
 	public AudioClip[] backgroundSounds;
 
-	public bool MistakeEnadled { get;set;}
+	public bool MistakeEnabled { get;set;}
 	// pool of audio sources for single clips
 	private LeanPool tonePool;
 
@@ -165,7 +165,7 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	public void PlayMistakeSound(float duration = 2f, float volume = 1f) {
-		if (MistakeEnadled) {
+		if (MistakeEnabled) {
 			// The setting indexes the mistake set directly, defaulting to 1.
 			var selSound = BundleManager.GetSetting("mistakeSoundId", 1);
 			AndroidNativeAudio.play(androidMistakeSounds[selSound], volume * globalVolume, -1f, 1, 0, 1f);

@@ -17,13 +17,13 @@ public enum SwipeDirection
 }
 
 /// <summary>
-/// Strengh holds the signed distance on the swipe's axis, so Left and Down swipes carry negative
+/// Strength holds the signed distance on the swipe's axis, so Left and Down swipes carry negative
 /// values.
 /// </summary>
 public class Swipe
 {
     public SwipeType Type { get; set; }
-    public float Strengh { get; set; }
+    public float Strength { get; set; }
 }
 
 /// <summary>
@@ -78,7 +78,7 @@ public class SwipeDetector
 
     /// <param name="comfortZone">Zone in which swipe is valid</param>
     /// <param name="minSwipeDistX">Minimal horizontal swipe strength</param>
-    /// <param name="minSwipeDistY">Minimal vertical swipe strenth</param>
+    /// <param name="minSwipeDistY">Minimal vertical swipe strength</param>
     /// <param name="maxSwipeTime">Swipe "window" time</param>
     /// <param name="waitForEnd">Wait until swipe end</param>
     /// <param name="isSingle">Only one swipe per frame?</param>
@@ -206,7 +206,7 @@ public class SwipeDetector
                     else
                         swipe.Type = SwipeType.Left;
 
-                    swipe.Strengh = swipeDistX;
+                    swipe.Strength = swipeDistX;
 
                     swipeDistX = 0;
 
@@ -236,7 +236,7 @@ public class SwipeDetector
                     else
                         swipe.Type = SwipeType.Down;
 
-                    swipe.Strengh = swipeDistY;
+                    swipe.Strength = swipeDistY;
 
                     swipeDistY = 0;
 

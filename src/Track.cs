@@ -66,7 +66,7 @@ public class Track : MonoBehaviour {
         }
     }
 
-    public List<EdgeHelpers.Edge> Boundry
+    public List<EdgeHelpers.Edge> Boundary
     {
         get { return boundary; }
     }
@@ -87,7 +87,7 @@ public class Track : MonoBehaviour {
         }
     }
 
-    public int Lenght
+    public int Length
     {
         get
         {

@@ -27,7 +27,7 @@ public class TrainingController : GameplayController
   private float rewindSpeed = 300f;
   private int noteCounter = 0;
   private bool isRewind;
-  private bool isMooving;
+  private bool isMoving;
   private float rewindTime;
   private Action rewindCallback;
   private bool prevShown = true;
@@ -121,7 +121,7 @@ public class TrainingController : GameplayController
         BundleManager.Instance.ReleaseResources(false, () => 
         {
           Resources.UnloadUnusedAssets();
-          BundleManager.Instance.ReleaseSecene(BundleManager.Instance.CurrentSong.SceneName, false);
+          BundleManager.Instance.ReleaseScene(BundleManager.Instance.CurrentSong.SceneName, false);
           guiController.songName.text = string.Empty;
           guiController.songAuthor.text = string.Empty;
           BundleManager.Instance.ShowLoading = false;
@@ -134,7 +134,7 @@ public class TrainingController : GameplayController
   {
     if (isRunning) 
     {
-      if (isMooving) 
+      if (isMoving) 
       {
         playerSpeed = speed * moveAcceleration;
         float dist = playerSpeed * Time.deltaTime;
@@ -224,7 +224,7 @@ public class TrainingController : GameplayController
         type = EndScreenType.Training;
       }
 
-      msgBg.SetActive(isMooving = isRewind = false);
+      msgBg.SetActive(isMoving = isRewind = false);
       if (Stop()) 
       {
 		    LocalizationManager.Instance.Translate(message, "tutorial_game_goal", "", "", 0, LangType.none);
@@ -235,7 +235,7 @@ public class TrainingController : GameplayController
 
   public override void SetLastNoteTime(float value, bool affectsSpeed, string debug = "")
   {
-    isMooving = true;
+    isMoving = true;
     // From note 10, speed follows the player's pace. Example: 150 units in 1 s at speed 100 gives
     // a ratio of 1.5, blended into userAccelRatio at a rate of 0.3.
     if (noteCounter >= 10) 
@@ -315,7 +315,7 @@ public class TrainingController : GameplayController
   /// </summary>
   private void Rewind(int target, bool respawn, Action callback = null)
   {
-    isMooving = isRunning = false;
+    isMoving = isRunning = false;
     // Uses timeWithLongs, so target must be a valid index into notePositions.
     rewindTime = notePositions[target].timeWithLongs - 50f;
     rewindCallback = () => 
@@ -425,7 +425,7 @@ public class TrainingController : GameplayController
     if (noteCounter == 1 ) 
     {
 		message.text = LocalizationManager.Instance.GetText("tutorial_step1");
-      isMooving = true;
+      isMoving = true;
     }
     else if (noteCounter == 4 ) 
     {
@@ -533,7 +533,7 @@ public class TrainingController : GameplayController
         settings.MaxSkipNotes = tries = noteCounter = 0;
         totalTime = 0;
         message.gameObject.SetActive(true);
-        isRewind = isMooving = false;        
+        isRewind = isMoving = false;        
         Prepare(0);
         speed = trainSpeed;
         // With trainSpeed 100, speed ranges over 66.7-200.

@@ -95,7 +95,7 @@ public class RulesTests : GameTest
 		for (int i = 0; i < 40; i++) track.MovePlayerObject(lap / 40);
 		Assert.True(Vector3.Distance(new Vector3(300, 0, 50), player.transform.position) < 0.1f);
 		// The index wraps; the absolute one counts the lap.
-		Assert.Equal((1, track.Lenght + 1), (track.NextIndex, track.NextIndexAbsolute));
+		Assert.Equal((1, track.Length + 1), (track.NextIndex, track.NextIndexAbsolute));
 	}
 
 	[Fact]
@@ -115,9 +115,9 @@ public class RulesTests : GameTest
 			return found;
 		}
 		var right = Drag(600, 0, 0.1f);
-		Assert.Equal((SwipeType.Right, 600f), (right.Type, right.Strengh));
+		Assert.Equal((SwipeType.Right, 600f), (right.Type, right.Strength));
 		var left = Drag(-600, 100, 0.1f);
-		Assert.Equal((SwipeType.Left, -600f), (left.Type, left.Strengh));
+		Assert.Equal((SwipeType.Left, -600f), (left.Type, left.Strength));
 		Assert.Equal(SwipeType.Down, Drag(100, -600, 0.1f).Type);
 		Assert.Null(Drag(100, -600, 0.1f, SwipeDirection.Horizontal));
 		Assert.Null(Drag(200, 0, 0.1f));

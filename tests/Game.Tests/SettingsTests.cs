@@ -28,7 +28,7 @@ public class SettingsTests : GameTest
 
 		Restart();
 		Menu();
-		Assert.False(SoundManager.Instance.BgEnabled || SoundManager.Instance.MistakeEnadled);
+		Assert.False(SoundManager.Instance.BgEnabled || SoundManager.Instance.MistakeEnabled);
 		Assert.Equal(0f, Get<Scrollbar>("VolumeScrollbar").value);
 		Assert.Equal("한국어", Text("LangName"));
 		Assert.Equal("1. 징글벨", Text("Title", "level_Jingle Bells"));
