@@ -260,7 +260,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
             return null;
 		}
 
-        songs.Sort((emp1, emp2) => emp1.Row.Id.CompareTo(emp2.Row.Id));
+        songs.Sort((a, b) => a.Row.Id.CompareTo(b.Row.Id));
 
 		return songs;
     }

@@ -115,12 +115,12 @@ public class DialogController : MonoBehaviour
     /// <summary>
     /// The callback runs before the hide animation starts.
     /// </summary>
-    public void Finish(bool arg)
+    public void Finish(bool answer)
     {
         if (!isReady) return;
 
         if (exitAction != null)
-            exitAction.Invoke(arg);
+            exitAction.Invoke(answer);
         Hide();
     }
 }

@@ -95,20 +95,20 @@ public class EndScreenInfo : MonoBehaviour
 
     bool scoreChanging = false;
     int targetScore;
-    int tmpScore;
+    int shownScore;
     IEnumerator ChangeScore()
     {        
         scoreChanging = true;
-        while (targetScore != tmpScore)
+        while (targetScore != shownScore)
         {
             yield return new WaitForSeconds(0.01f);
-            int delta = targetScore - tmpScore;
-            score.text = tmpScore.ToString();
+            int delta = targetScore - shownScore;
+            score.text = shownScore.ToString();
             // Moves by one plus a tenth of the gap each tick; e.g. from 0 toward 100 the steps are
             // 11, 10, 9..., and it always reaches the target.
-            tmpScore += (delta > 0 ? 1 : -1) + delta / 10;
+            shownScore += (delta > 0 ? 1 : -1) + delta / 10;
         }
-        score.text = tmpScore.ToString();
+        score.text = shownScore.ToString();
         scoreChanging = false;
         yield return true;
     }
@@ -119,7 +119,7 @@ public class EndScreenInfo : MonoBehaviour
         if (!withAnimation)
         {
             // Sets both counters so a running animation stops at once.
-            score.text = (tmpScore = targetScore = newScore).ToString();
+            score.text = (shownScore = targetScore = newScore).ToString();
         }
         else
         {

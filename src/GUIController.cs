@@ -34,7 +34,7 @@ public class GUIController : MonoBehaviour
     private List<Sequence> lastScoreTweens;
 
     private int targetLvlScore;
-    private int tmpLvlScore;
+    private int shownLvlScore;
     private bool scoreChanging;
     private bool topPanelHidden;
     private Texture2D progressTex;
@@ -76,32 +76,32 @@ public class GUIController : MonoBehaviour
         radProgress.Progress = ((float)posX + 1) / (float)progressCount * 100;
     }
 
-    public void ShowEndPage(bool arg)
+    public void ShowEndPage(bool show)
     {
         // Skipping an unchanged state avoids restarting the 0.8 s transition.
-        if (arg != endScreen.Shown)
+        if (show != endScreen.Shown)
         {
-            endScreen.ChangeVisibility(arg, true, 0.8f);
+            endScreen.ChangeVisibility(show, true, 0.8f);
         }
     }
 
-    public void ShowStartPage(bool arg)
+    public void ShowStartPage(bool show)
     {
-        if (arg != startScreen.Shown)
+        if (show != startScreen.Shown)
         {
-            startScreen.ChangeVisibility(arg, true, 0.8f);
+            startScreen.ChangeVisibility(show, true, 0.8f);
         }
     }
 
-    public void ShowTopPanel(bool arg)
+    public void ShowTopPanel(bool show)
     {
-        if (arg)
+        if (show)
         {
             topPanel.Translate(null);
         }
-        if (arg != topPanel.gameObject.activeSelf)
+        if (show != topPanel.gameObject.activeSelf)
         {
-            topPanel.gameObject.SetActive(arg);
+            topPanel.gameObject.SetActive(show);
         }
     }
 
@@ -131,7 +131,7 @@ public class GUIController : MonoBehaviour
         if (!withAnimation)
         {
             // Setting both fields makes a running ChangeScore loop exit on its next check.
-            tmpLvlScore = targetLvlScore = newScore;
+            shownLvlScore = targetLvlScore = newScore;
             levelScore.text = "" + newScore;
         }
         else
@@ -180,19 +180,19 @@ public class GUIController : MonoBehaviour
     IEnumerator ChangeScore()
     {
         scoreChanging = true;
-        while (targetLvlScore != tmpLvlScore)
+        while (targetLvlScore != shownLvlScore)
         {
             yield return new WaitForSeconds(0.01f);
-            int delta = targetLvlScore - tmpLvlScore;
+            int delta = targetLvlScore - shownLvlScore;
             // The text shows the value before this step, so the loop can end without drawing the
             // final value. The line after the loop draws it.
-            levelScore.text = tmpLvlScore + "";
+            levelScore.text = shownLvlScore + "";
             // Integer division truncates toward zero, so each step is 1 plus a tenth of the
             // remaining gap and never passes the target. From 0 to 100 the steps are 11, 9, 8 and
             // so on, and the last step is exactly 1.
-            tmpLvlScore += ((delta > 0) ? 1 : -1) + delta / 10;
+            shownLvlScore += ((delta > 0) ? 1 : -1) + delta / 10;
         }
-        levelScore.text = tmpLvlScore + "";
+        levelScore.text = shownLvlScore + "";
         scoreChanging = false;
         yield return true;
     }

@@ -117,12 +117,11 @@ public class LevelController : GameplayController
 		while (count > 0 && nextNotePos < notePositions.Count && ValidateNote(nextNotePos))
 		{
 			NotePosition notePosition = notePositions[nextNotePos];
-			// Roughly 3 in 10 eligible notes get the extra flag, since Range(1, 11) returns 1 to
-			// 10.
-			bool addDebil = settings.IsWhitesAllowed && notes[nextNotePos].melodyId > whitesOffset && UnityEngine.Random.Range(1, 11) <= 3;
-			// The last 20 positions are all marked as last, not only the final one.
-			bool isLast = nextNotePos >= notePositions.Count - 20;
-			SpawnNote(notes[nextNotePos], notePosition, nextNotePos == notePositions.Count - 1, addDebil, isLast, -1);
+			// Roughly 3 in 10 eligible notes are white, since Range(1, 11) returns 1 to 10.
+			bool isWhite = settings.IsWhitesAllowed && notes[nextNotePos].melodyId > whitesOffset && UnityEngine.Random.Range(1, 11) <= 3;
+			// The last 20 positions all belong to the ending, not only the final one.
+			bool isEnding = nextNotePos >= notePositions.Count - 20;
+			SpawnNote(notes[nextNotePos], notePosition, nextNotePos == notePositions.Count - 1, isWhite, isEnding, -1);
 			nextNotePos++;
 			count--;
 		}
@@ -136,9 +135,9 @@ public class LevelController : GameplayController
 			// frame rate.
 			GameplayController.speed += (settings.IsAccelerate ? levelAccel * Time.deltaTime : 0f);
 			GameplayController.playerSpeed = (GameplayController.speed * moveAcceleration);
-			float num = GameplayController.playerSpeed * Time.deltaTime;
-			track.MovePlayerObject(num);
-			totalTime += num;
+			float dist = GameplayController.playerSpeed * Time.deltaTime;
+			track.MovePlayerObject(dist);
+			totalTime += dist;
 			TrySpawnNext(1);
 			// Runs after the speed and score updates of this frame; a score at zero ends the level
 			// as a loss.
@@ -178,11 +177,11 @@ public class LevelController : GameplayController
 		{
 			// Ratio of the player's pace to the current speed: note-time gap over real seconds
 			// between the two notes, divided by speed.
-			float num = (value - lastNoteTime) / (Time.time - prevNoteSeconds) / GameplayController.speed;
+			float userAccel = (value - lastNoteTime) / (Time.time - prevNoteSeconds) / GameplayController.speed;
 			float t;
 			// Speed rises faster than it falls: the lerp weight is 0.3 toward a higher ratio and
 			// 0.15 toward a lower one.
-			if (GameplayController.userAccelRatio < num)
+			if (GameplayController.userAccelRatio < userAccel)
 			{
 				t = 0.3f;
 			}
@@ -190,12 +189,12 @@ public class LevelController : GameplayController
 			{
 				t = 0.15f;
 			}
-			GameplayController.userAccelRatio = Mathf.Lerp(GameplayController.userAccelRatio, num, t);
-			float num2 = GameplayController.speed * GameplayController.userAccelRatio;
+			GameplayController.userAccelRatio = Mathf.Lerp(GameplayController.userAccelRatio, userAccel, t);
+			float newSpeed = GameplayController.speed * GameplayController.userAccelRatio;
 			// A new speed outside (minSpeed, maxSpeed] is dropped and the old speed is kept.
-			if (num2 <= GameplayController.maxSpeed && num2 > GameplayController.minSpeed)
+			if (newSpeed <= GameplayController.maxSpeed && newSpeed > GameplayController.minSpeed)
 			{
-				GameplayController.speed = num2;
+				GameplayController.speed = newSpeed;
 			}
 		}
 		prevNoteSeconds = Time.time;
@@ -222,25 +221,25 @@ public class LevelController : GameplayController
 
 	public override int ScoreOfSpeed(bool isPositive)
 	{
-		float num = 1f;
+		float minScore = 1f;
 		// Speed mapped to 0..1 between minSpeed and maxSpeed; a hit scores more at high speed, a
 		// miss costs more at low speed.
-		float num2 = (GameplayController.speed - GameplayController.minSpeed) / (GameplayController.maxSpeed - GameplayController.minSpeed);
-		float num3;
+		float norm = (GameplayController.speed - GameplayController.minSpeed) / (GameplayController.maxSpeed - GameplayController.minSpeed);
+		float score;
 		if (isPositive)
 		{
-			num3 = Mathf.Lerp(num, (float)settings.MaxScore, num2);
+			score = Mathf.Lerp(minScore, settings.MaxScore, norm);
 		}
 		else
 		{
-			num3 = Mathf.Lerp(num, (float)settings.MaxScore, 1f - num2);
+			score = Mathf.Lerp(minScore, settings.MaxScore, 1f - norm);
 		}
 		if (!isPositive)
 		{
-			num3 *= PartPenaltyRatio(player.GetComponent<PlayerController>().NotesCollected);
+			score *= PartPenaltyRatio(player.GetComponent<PlayerController>().NotesCollected);
 		}
 		// Misses return a negative value, so AddScore lowers the score.
-		return (int)(num3 * ((!isPositive) ? -1 : 1));
+		return (int)(score * ((!isPositive) ? -1 : 1));
 	}
 
 	public override void AddScore(int score, Vector3 pos)
@@ -274,11 +273,10 @@ public class LevelController : GameplayController
 	public override void RestartActions()
 	{
 		tune.Reset();
-		NoteController[] array = UnityEngine.Object.FindObjectsOfType<NoteController>();
-		foreach (NoteController component in array)
+		foreach (NoteController note in FindObjectsOfType<NoteController>())
 		{
-			component.isLast = false;
-			notePool.FastDespawn(component.gameObject, 0f);
+			note.isLast = false;
+			notePool.FastDespawn(note.gameObject, 0f);
 		}
 		Prepare(0);
 		base.StartCoroutine(track.Prepare(player, delegate
@@ -328,16 +326,16 @@ public class LevelController : GameplayController
 	/// </summary>
 	private float PartPenaltyRatio(int notes)
 	{
-		int num = 4;
-		int num2 = tune.LastMelodyId / 2;
+		int parts = 4;
+		int half = tune.LastMelodyId / 2;
 		// For example LastMelodyId 80 gives a half of 40 and parts of 10; 15 notes collected gives
 		// 2/4. A half not divisible by 4 leaves a short fifth part, which still counts 4/4. If
 		// LastMelodyId is below 8 the part size is 0 and the division throws.
-		int num3 = num2 / num;
-		if (notes < num2)
+		int partSize = half / parts;
+		if (notes < half)
 		{
-			int num4 = Mathf.Min(notes / num3 + 1, num);
-			return (float)num4 / (float)num;
+			int part = Mathf.Min(notes / partSize + 1, parts);
+			return (float)part / parts;
 		}
 		return 1f;
 	}

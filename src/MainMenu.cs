@@ -382,20 +382,20 @@ public class MainMenu : MonoBehaviour
     /// True shows only page 0. False translates page 3 before showing pages 3 and 4 and the level
     /// menu renderer.
     /// </summary>
-    public void ShowIntro(bool arg = true)
+    public void ShowIntro(bool show = true)
     {
-        if (!arg)
+        if (!show)
         {
             pages[3].Translate();
         }
 
-        pages[0].gameObject.SetActive(arg);
-        pages[3].gameObject.SetActive(!arg);
-        pages[4].gameObject.SetActive(!arg);
+        pages[0].gameObject.SetActive(show);
+        pages[3].gameObject.SetActive(!show);
+        pages[4].gameObject.SetActive(!show);
 
         liteTitle.GetComponent<Image>().enabled = false;
 
-        levelMenu.gameObject.GetComponent<MeshRenderer>().enabled = !arg;
+        levelMenu.gameObject.GetComponent<MeshRenderer>().enabled = !show;
     }
 
     public void ChangeLanguage(string newLang)

@@ -55,16 +55,16 @@ public class MelodyController : Tune
         // Maps a tone to a line. It counts the semitone within the octave, and tones of 48 and
         // above move up one octave. Each step adds 0.5 except steps 4 and 10, which add 1. For
         // example, tone 7 gives 4.
-        var totalChords = tone % 12;
+        var semitone = tone % 12;
 
         if (tone >= 48)
         {
-            totalChords += 12;
+            semitone += 12;
         }
 
         var keyNote = 0.0F;
 
-        for (var i = 0; i < totalChords; ++i)
+        for (var i = 0; i < semitone; ++i)
         {
             if (i == 10 || i == 4)
             {

@@ -229,11 +229,11 @@ public class MenuPage : MonoBehaviour
             yield return null;
         }
 
-        foreach (var childImage in childText)
+        foreach (var text in childText)
         {
-            if (childImage.gameObject != gameObject)
+            if (text.gameObject != gameObject)
             {
-                childImage.ChangeAlpha(newValue);
+                text.ChangeAlpha(newValue);
             }
 
             yield return null;

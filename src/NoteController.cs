@@ -205,9 +205,9 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 		simpleTail	.SetActive(true);
 		
 		// A tail length of 27 maps to unit x scale, so a length of 54 doubles the tail.
-		float diff = len / 27.0f;
+		float scaleX = len / 27.0f;
 			  
-		simpleTail  .transform.localScale = new Vector3(diff, simpleTail.transform.localScale.y, simpleTail.transform.localScale.z);
+		simpleTail  .transform.localScale = new Vector3(scaleX, simpleTail.transform.localScale.y, simpleTail.transform.localScale.z);
 
 	}
 
@@ -527,7 +527,7 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
         }
 		noteIndex = playerRef.levelRef.GetNoteIndex(this);
 		int dif;
-		float bonusScore = 0;
+		float skipPenalty = 0;
 
 		// && binds tighter than ||, so the first clause needs both an inactive note and a stopped
 		// level; a pressed non-white note, or a note more than MaxSkipNotes ahead, also exits.
@@ -554,7 +554,7 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 			{
 				playerRef.levelRef.GetNoteObject(noteIndex - i).FlyAway();
 
-				bonusScore += playerRef.levelRef.ScoreOfSpeed(true);
+				skipPenalty += playerRef.levelRef.ScoreOfSpeed(true);
 			}
 
 			if(isBinding)
@@ -577,7 +577,7 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 			playerRef.NotesCollected += dif;
 			// The penalty is shown at the position of the note just before this one, which must
 			// exist when dif > 0.
-			playerRef.levelRef.AddScore(-(int)bonusScore, playerRef.levelRef.GetNoteObject(noteIndex-1).gameObject.transform.position);
+			playerRef.levelRef.AddScore(-(int)skipPenalty, playerRef.levelRef.GetNoteObject(noteIndex-1).gameObject.transform.position);
 			
 			playerRef.levelRef.prevNoteSeconds = 0;
 

@@ -59,16 +59,16 @@ public class SoundManager : MonoBehaviour {
 	/// Files are numbered from 1, so "path/1.wav" goes to index 0; one file is loaded per frame.
 	/// </summary>
 	IEnumerator LoadSoundsAndroid(string path, int[] array) {
-		int num = 1;
-		while (num < array.Length+1) {
+		int number = 1;
+		while (number < array.Length+1) {
 
-			array[num-1] = AndroidNativeAudio.load(
-				string.Format( "{0}/{1}.wav", path, num.ToString()), 
+			array[number-1] = AndroidNativeAudio.load(
+				string.Format( "{0}/{1}.wav", path, number), 
 				false);
 
 			// for multitasking
 			yield return null;
-			num++;
+			number++;
 		}
 	}
 
@@ -117,9 +117,9 @@ public class SoundManager : MonoBehaviour {
 	private void Update() {
 		while (androidSoundQueue.Count > 0 && 
 			Time.time >= androidSoundQueue.Peek().time) {
-			var cl = androidSoundQueue.Dequeue();
-			AndroidNativeAudio.play(cl.index, cl.volume, 
-				-1f, cl.priority, 0, 1f);
+			var queued = androidSoundQueue.Dequeue();
+			AndroidNativeAudio.play(queued.index, queued.volume, 
+				-1f, queued.priority, 0, 1f);
 		}
 	}
 
@@ -225,22 +225,22 @@ public class SoundManager : MonoBehaviour {
 		}
 	}
 
-	public static IEnumerator VolumeFade(AudioSource _AudioSource, float delay, float len, float threshold)
+	public static IEnumerator VolumeFade(AudioSource audioSource, float delay, float len, float threshold)
 	{
-		var origVolume = _AudioSource.volume;
+		var origVolume = audioSource.volume;
 		if (delay != 0.0f) {
-			while (!_AudioSource.isPlaying) {
+			while (!audioSource.isPlaying) {
 				yield return null;
-				if (_AudioSource == null)
+				if (audioSource == null)
 					break;
 			}
 		}
-		while (_AudioSource != null && _AudioSource.isPlaying) {
+		while (audioSource != null && audioSource.isPlaying) {
 			// Fades linearly past threshold, e.g. len 2.1, threshold 0.8, time 1.8 gives half
 			// volume.
-			var ratio = _AudioSource.time / (len - 0.1f);
+			var ratio = audioSource.time / (len - 0.1f);
 			if (ratio > threshold) {
-				_AudioSource.volume = origVolume * (1 - (ratio - threshold) / (1 - threshold));
+				audioSource.volume = origVolume * (1 - (ratio - threshold) / (1 - threshold));
 			}
 
 			yield return null;

@@ -259,17 +259,17 @@ public class Track : MonoBehaviour {
             player.transform.rotation = q;
     }
 
-    public Vector3 GetPoint(int index, int num)
+    public Vector3 GetPoint(int index, int vertex)
     {
-        return transform.TransformPoint(GetPointLocal(index, num));
+        return transform.TransformPoint(GetPointLocal(index, vertex));
     }
 
-    Vector3 GetPointByDistance(int index, int num, float step)
+    Vector3 GetPointByDistance(int index, int vertex, float step)
     {
-        Vector3 p1 = GetPoint(index, num);
-        Vector3 p2 = GetPoint(index + 1, num);
+        Vector3 p1 = GetPoint(index, vertex);
+        Vector3 p2 = GetPoint(index + 1, vertex);
 
-        float dist = Vector3.Distance(GetPoint(index, num), p2);
+        float dist = Vector3.Distance(GetPoint(index, vertex), p2);
 
         while (step > dist)
         {
@@ -277,7 +277,7 @@ public class Track : MonoBehaviour {
 
             p1 = p2;
 
-            p2 = GetPoint(index = index + 1, num);
+            p2 = GetPoint(index = index + 1, vertex);
 
             dist = Vector3.Distance(p1, p2);
 
@@ -293,7 +293,7 @@ public class Track : MonoBehaviour {
     /// <summary>
     /// Wraps any index into range, including several laps in either direction.
     /// </summary>
-    Vector3 GetPointLocal(int index, int num)
+    Vector3 GetPointLocal(int index, int vertex)
     {
         while (index >= boundary.Count)
         {
@@ -305,15 +305,15 @@ public class Track : MonoBehaviour {
             index += boundary.Count;
         }
 
-        return vertices[boundary[index].v[num]];
+        return vertices[boundary[index].v[vertex]];
     }
 
-    public Vector3 Normal(int index, int num)
+    public Vector3 Normal(int index, int vertex)
     {
         // An out-of-range index returns a zero vector, unlike GetPoint, which wraps.
         if (index >= boundary.Count || index < 0)
             return Vector3.zero;
 
-        return transform.TransformDirection(normals[boundary[index].v[num]]);
+        return transform.TransformDirection(normals[boundary[index].v[vertex]]);
     }
 }

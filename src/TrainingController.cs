@@ -148,13 +148,13 @@ public class TrainingController : GameplayController
         // Notes are spawned no more than 5000 time units ahead of the last hit note.
         if (notePos.timeScaled - lastNoteTime < 5000) 
         {
-          // Notes 6, 8 and 9 are always long, and after note 30 about three in ten are long
+          // Notes 6, 8 and 9 are always white, and after note 30 about three in ten are white
           // (Range(1, 11) gives 1-10).
-          bool isLongVertical = nextNotePos == 6 || nextNotePos == 8 || nextNotePos == 9 || (nextNotePos > 30 && UnityEngine.Random.Range(1, 11) <= 3);
-          // Only the last 15 notes get the disappearing long variant.
-          bool isLongDisapp = nextNotePos < notePositions.Count - 15 ? false : true;
+          bool isWhite = nextNotePos == 6 || nextNotePos == 8 || nextNotePos == 9 || (nextNotePos > 30 && UnityEngine.Random.Range(1, 11) <= 3);
+          // Only the last 15 notes belong to the ending.
+          bool isEnding = nextNotePos >= notePositions.Count - 15;
 
-          SpawnNote(notes [nextNotePos], notePos, nextNotePos == notePositions.Count - 1, isLongVertical, isLongDisapp, -1);
+          SpawnNote(notes [nextNotePos], notePos, nextNotePos == notePositions.Count - 1, isWhite, isEnding, -1);
 
           nextNotePos++;
         }
