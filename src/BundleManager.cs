@@ -96,8 +96,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
     public static string LocalList
     {
         get { 
-			string local=Path.Combine(Application.streamingAssetsPath, "localSongs.json");
-			return local;
+			return Path.Combine(Application.streamingAssetsPath, "localSongs.json");
         }
     }
 

@@ -126,7 +126,7 @@ public class ChapterItem : LevelItem
 
         int page = isUp ? 1 : -1;
         // Shows the chapter the tile will offer after the flip: row.Chapter + 1.
-        int chapter = row.Chapter - 1 + 2;
+        int chapter = row.Chapter + 1;
         title.text = string.Format("{0} {1}", LocalizationManager.Instance.GetText("chapter", "Chapter"), chapter);
 
         SetScrollMaterial(row.Chapter, null);

@@ -62,7 +62,7 @@ public class EndScreenInfo : MonoBehaviour
             // default.
             bool showDoubleButton = scoreCount <= BundleManager.GetSetting("doubleLimit", 2000);
             btnDouble.gameObject.SetActive(showDoubleButton);
-            Fabric.Answers.Answers.LogLevelEnd(BundleManager.Instance.CurrentSong.Name, (double)scoreCount, true, new Dictionary<string, object> { { "isDoubleBtnShow", showDoubleButton } });
+            Fabric.Answers.Answers.LogLevelEnd(BundleManager.Instance.CurrentSong.Name, scoreCount, true, new Dictionary<string, object> { { "isDoubleBtnShow", showDoubleButton } });
         }
         btnMenu.gameObject.SetActive(type.Equals(EndScreenType.Lose) || type.Equals(EndScreenType.Training));
         btnContinue.gameObject.SetActive(type.Equals(EndScreenType.Lose));
@@ -79,18 +79,18 @@ public class EndScreenInfo : MonoBehaviour
 
         // Only the first check is guarded; the indexing below assumes reactions is not empty.
         if (reactions.Length > 0)
-            reactions[0].gameObject.transform.parent.gameObject.SetActive(true);
+            reactions[0].transform.parent.gameObject.SetActive(true);
         foreach (var item in reactions)
         {
-            item.gameObject.SetActive(false);
+            item.SetActive(false);
         }
-        reactions[0].gameObject.SetActive(type.Equals(EndScreenType.Lose));
+        reactions[0].SetActive(type.Equals(EndScreenType.Lose));
         // Win reactions start at index 1, so reactions needs starNum + 2 entries; 3 stars uses
         // index 4.
-        reactions[starNum + 1].gameObject.SetActive(type.Equals(EndScreenType.Win));
+        reactions[starNum + 1].SetActive(type.Equals(EndScreenType.Win));
 
         foreach (GameObject bg in bgObjects)
-            bg.gameObject.SetActive(true);
+            bg.SetActive(true);
     }
 
     bool scoreChanging = false;

@@ -58,7 +58,7 @@ public class GUIController : MonoBehaviour
         canvas = gameObject.GetComponent<Canvas>();
         lastScoreTweens = new List<Sequence>();
         endInfo = endScreen.gameObject.GetComponent<EndScreenInfo>();
-        lastScoresPool = this.gameObject.GetComponent<LeanPool>();
+        lastScoresPool = GetComponent<LeanPool>();
         CanPause = true;
     }
 
@@ -73,7 +73,7 @@ public class GUIController : MonoBehaviour
     {
         // posX is zero-based, so with a count of 4, posX 1 gives 50. InitProgressBar must set a
         // non-zero count first.
-        radProgress.Progress = ((float)posX + 1) / (float)progressCount * 100;
+        radProgress.Progress = ((float)posX + 1) / progressCount * 100;
     }
 
     public void ShowEndPage(bool show)
@@ -117,11 +117,11 @@ public class GUIController : MonoBehaviour
         stars.ShowStars(count);
         if (count > 0)
         {
-            var star = stars.Get(count - 1).gameObject;
-            var markPos = star.gameObject.transform.localPosition;
+            var star = stars.Get(count - 1);
+            var markPos = star.transform.localPosition;
             // The star is placed at an offset in its own local space and then tweened back to its
             // stored local position, so it flies in from below.
-            star.gameObject.transform.position = star.gameObject.transform.TransformPoint(new Vector3(300f, -1000f, 0f));
+            star.transform.position = star.transform.TransformPoint(new Vector3(300f, -1000f, 0f));
             star.transform.DOLocalMove(markPos, 0.5f);
         }
     }
@@ -168,8 +168,8 @@ public class GUIController : MonoBehaviour
         Vector2 p1 = new Vector2(-canvas.GetComponent<RectTransform>().sizeDelta.x / 2.5f, rt.anchoredPosition.y + (endY - rt.anchoredPosition.y) / 2);
         Vector2 p2 = new Vector2(0, endY);
 
-        s_lastScore.Append(DOTween.To(() => { return rt.anchoredPosition; }, x => { rt.anchoredPosition = (Vector2)x; }, p1, duration));
-        s_lastScore.Append(DOTween.To(() => { return rt.anchoredPosition; }, x => { rt.anchoredPosition = (Vector2)x; }, p2, duration));
+        s_lastScore.Append(DOTween.To(() => { return rt.anchoredPosition; }, x => { rt.anchoredPosition = x; }, p1, duration));
+        s_lastScore.Append(DOTween.To(() => { return rt.anchoredPosition; }, x => { rt.anchoredPosition = x; }, p2, duration));
         // The fade starts at 1.5 × duration and lasts duration / 2, so it ends when the two-leg
         // sequence ends.
         DOTween.ToAlpha(() => { return txt.color; }, x => { txt.color = x; }, 0, duration / 2).SetDelay(duration * 1.5f);

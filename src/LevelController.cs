@@ -2,6 +2,7 @@ using DG.Tweening;
 using Fabric.Answers;
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -16,8 +17,8 @@ public class LevelController : GameplayController
 
 	private void Start()
 	{
-		settings = (base.gameObject.GetComponent<LevelSettings>());
-		track = base.GetComponent<Track>();
+		settings = GetComponent<LevelSettings>();
+		track = GetComponent<Track>();
 		if (SoundManager.Instance != null)
 		{
 			SoundManager.Instance.PlayBGSound(1, 0.3f);
@@ -35,15 +36,15 @@ public class LevelController : GameplayController
 				guiController.songAuthor.text = BundleManager.Instance.CurrentSong.Author;
 			}
 		}
-		notePool = (base.GetComponent<Lean.LeanPool>());
-		notes = new System.Collections.Generic.List<Note>();
+		notePool = GetComponent<Lean.LeanPool>();
+		notes = new List<Note>();
 		player.GetComponent<PlayerController>().levelRef = this;
-		tune = (base.GetComponent<Tune>());
+		tune = GetComponent<Tune>();
 		if (tune != null)
 		{
 			tune.Init();
 		}
-		notePositions = new System.Collections.Generic.List<NotePosition>();
+		notePositions = new List<NotePosition>();
 		if (BundleManager.Instance != null)
 		{
 			AssetBundle assetBundle;
@@ -52,15 +53,15 @@ public class LevelController : GameplayController
 				// The request is read through .asset right away, which waits for the async load to
 				// finish before the prefab is instantiated.
 				AssetBundleRequest assetBundleRequest = assetBundle.LoadAssetAsync("scenePrefab", typeof(GameObject));
-				GameObject gameObject = UnityEngine.Object.Instantiate(assetBundleRequest.asset) as GameObject;
-				gameObject.isStatic = true;
+				GameObject scene = Instantiate(assetBundleRequest.asset) as GameObject;
+				scene.isStatic = true;
 				// Marking the instance static before Combine is what lets StaticBatchingUtility
 				// merge its meshes.
-				StaticBatchingUtility.Combine(gameObject);
+				StaticBatchingUtility.Combine(scene);
 
-				gameObject.transform.SetParent(placeholder.transform, false);
+				scene.transform.SetParent(placeholder.transform, false);
 
-				base.StartCoroutine(WaitForTrackToLoad());
+				StartCoroutine(WaitForTrackToLoad());
 			}
 		}
 	}
@@ -71,7 +72,7 @@ public class LevelController : GameplayController
 		{
 			yield return null;
 		}
-		base.StartCoroutine(BundleManager.Instance.ReleaseResources(false, delegate
+		StartCoroutine(BundleManager.Instance.ReleaseResources(false, delegate
 		{
 			Resources.UnloadUnusedAssets();
 			BundleManager.Instance.ReleaseScene(BundleManager.Instance.CurrentSong.SceneName, false);
@@ -79,7 +80,7 @@ public class LevelController : GameplayController
 			// sets it, then tweened to the start point during the countdown.
 			Vector3 viewPos = player.transform.position;
 			Vector3 viewRotation = player.transform.eulerAngles;
-			base.StartCoroutine(track.Prepare(player, delegate
+			StartCoroutine(track.Prepare(player, delegate
 			{
 				track.SetPlayerPoint(0);
 				Vector3 position = player.transform.position;
@@ -89,7 +90,7 @@ public class LevelController : GameplayController
 				player.GetComponent<PlayerController>()._collider.enabled = false;
 				player.transform.position = viewPos;
 				player.transform.eulerAngles = viewRotation;
-				GameplayController.timeScale = (settings.DistanceRatio * tune.timeSongScale);
+				GameplayController.timeScale = settings.DistanceRatio * tune.timeSongScale;
 				Prepare(0);
 				totalTime = 0f;
 				// Spawns up to 150 notes ahead of time; ValidateNote can stop it sooner.
@@ -133,8 +134,8 @@ public class LevelController : GameplayController
 		{
 			// Acceleration is scaled by deltaTime, so the speed gain per second is the same at any
 			// frame rate.
-			GameplayController.speed += (settings.IsAccelerate ? levelAccel * Time.deltaTime : 0f);
-			GameplayController.playerSpeed = (GameplayController.speed * moveAcceleration);
+			GameplayController.speed += settings.IsAccelerate ? levelAccel * Time.deltaTime : 0f;
+			GameplayController.playerSpeed = GameplayController.speed * moveAcceleration;
 			float dist = GameplayController.playerSpeed * Time.deltaTime;
 			track.MovePlayerObject(dist);
 			totalTime += dist;
@@ -279,7 +280,7 @@ public class LevelController : GameplayController
 			notePool.FastDespawn(note.gameObject, 0f);
 		}
 		Prepare(0);
-		base.StartCoroutine(track.Prepare(player, delegate
+		StartCoroutine(track.Prepare(player, delegate
 		{
 			StartActions();
 			track.SetPlayerPoint(0);

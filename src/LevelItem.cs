@@ -210,7 +210,7 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 
 		loadCloud.SetActive(false);
 
-		stars.gameObject.transform.parent.gameObject.GetComponent<SpriteRenderer>().enabled = isLocked;
+		stars.transform.parent.GetComponent<SpriteRenderer>().enabled = isLocked;
 
 		downloadTotalText.gameObject.SetActive(!isLocked && !isCached);
 
@@ -253,7 +253,7 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 		{
 			Lock.SetActive(isLocked);
 			loadCloud.SetActive(!isCached && !isLocked);
-			stars.gameObject.transform.parent.gameObject.GetComponent<SpriteRenderer>().enabled = true;
+			stars.transform.parent.GetComponent<SpriteRenderer>().enabled = true;
 		}));
 
 		startButton.SetActive(false);
@@ -331,7 +331,7 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 		progress.gameObject.SetActive(true);
 		downloadSpinner.SetActive(true);
 
-		downloadButton.gameObject.SetActive(false);
+		downloadButton.SetActive(false);
 
 		downloading = true;
 
@@ -447,7 +447,7 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 		stars.gameObject.SetActive(!isLocked && isCached);
 
 		// The stars backing is hidden only when the card is unlocked and expanded.
-		stars.gameObject.transform.parent.gameObject.GetComponent<SpriteRenderer>().enabled = (isLocked || !activated);
+		stars.transform.parent.GetComponent<SpriteRenderer>().enabled = (isLocked || !activated);
 
 		levelPriceText.text = MainMenu.CoinsToString(row.UnlockPrice);
 		levelPriceText.font = LocalizationManager.Instance.GetFont();

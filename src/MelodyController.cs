@@ -131,7 +131,7 @@ public class MelodyController : Tune
 
         while (note.chords > 0)
         {
-            var realTime = (float)(notes[note.id + i].time - startTime) / GameplayController.timeScale / GameplayController.speed;
+            var realTime = (notes[note.id + i].time - startTime) / GameplayController.timeScale / GameplayController.speed;
             if (SoundManager.Instance != null)
             {
                 SoundManager.Instance.PlayInstrument(notes[note.id + i].tone,
@@ -162,6 +162,6 @@ public class MelodyController : Tune
             return notes[noteId].tone < (notes[firstNoteId].tone - 12) && notes[firstNoteId].tone < 75;
         }
 
-        return isTrackCheck ? !(notes[noteId].track == firstTrackNum) : false;
+        return isTrackCheck && notes[noteId].track != firstTrackNum;
     }
 }

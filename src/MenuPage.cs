@@ -109,7 +109,7 @@ public class MenuPage : MonoBehaviour
 
         // Only the top page of the stack closes on Escape, once a press: the page below, which
         // becomes the top in the same frame, stays.
-        if (closeOnBack && Input.GetKeyDown(KeyCode.Escape) && backFrame != Time.frameCount && MainMenu.crumbs.Peek() == gameObject.GetComponent<MenuPage>())
+        if (closeOnBack && Input.GetKeyDown(KeyCode.Escape) && backFrame != Time.frameCount && MainMenu.crumbs.Peek() == this)
         {
             backFrame = Time.frameCount;
             Hide();
@@ -120,7 +120,7 @@ public class MenuPage : MonoBehaviour
     {
         get
         {
-            return tMove != null ? tMove.IsActive() : false;
+            return tMove != null && tMove.IsActive();
         }
     }
 
@@ -134,7 +134,7 @@ public class MenuPage : MonoBehaviour
 
         // A page already on top is not pushed again, so one Hide still takes it off.
         if (MainMenu.crumbs.Count == 0 || MainMenu.crumbs.Peek() != this)
-            MainMenu.crumbs.Push(gameObject.GetComponent<MenuPage>());
+            MainMenu.crumbs.Push(this);
         ChangeVisibility(true);
     }
 

@@ -775,7 +775,7 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 	
 	public void CreateBindLine(BindPoint[] points, float width = 1, float height = 1)
 	{
-		bindLineVertices = new List<Vector3>();;
+		bindLineVertices = new List<Vector3>();
 		bindLineTriangles = new List<int>();
 		
 		bindModel = new GameObject();

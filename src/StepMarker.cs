@@ -62,7 +62,7 @@ public class StepMarker : MonoBehaviour
 
         set
         {
-            if (value == true)
+            if (value)
             {
                 blinker.gameObject.SetActive(true);
 

@@ -24,7 +24,7 @@ public class StoreController : MenuPage
     {
         base.ChangeChildrenVisibility(state);
 
-        if (state == true)
+        if (state)
         {
             // Caches the shown reward so the rewarded-ad callback grants the same amount that was
             // displayed; 500 is used when the setting is absent.
@@ -61,7 +61,7 @@ public class StoreController : MenuPage
         // volume 0.3.
         BundleManager.Instance.ShowAdRewarded((success) =>
         {
-            if (success == true)
+            if (success)
             {
                 Answers.LogCustom("ShowRewardedForCoins", null);
                 UserController.Instance.Coins += reward;
@@ -83,7 +83,7 @@ public class StoreController : MenuPage
             {
                 // Coins are granted only when login was not cancelled, had no error, and actually
                 // left the user logged in.
-                if (!result.Cancelled && result.Error == null && UserController.Instance.IsLoggedIn == true)
+                if (!result.Cancelled && result.Error == null && UserController.Instance.IsLoggedIn)
                 {
                     Answers.LogLogin("facebook", true, null);
                     UserController.Instance.Coins += amount;

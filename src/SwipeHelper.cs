@@ -144,7 +144,7 @@ public class SwipeDetector
 
                     // Without waitForEnd, a swipe can be reported mid-drag as soon as it passes
                     // the thresholds.
-                    if (waitForEnd == false)
+                    if (!waitForEnd)
                         return SwipeEnded(type);
 
                     break;
@@ -193,7 +193,7 @@ public class SwipeDetector
                     // When isSingle is false, the gesture stays live and restarts from the current
                     // point, so a long drag can yield several swipes; e.g. 700 px right with the
                     // 300 px minimum gives two Rights.
-                    couldBeSwipe = isSingle == false ? true: false;
+                    couldBeSwipe = !isSingle;
 
                     if (couldBeSwipe)
                     {
@@ -223,7 +223,7 @@ public class SwipeDetector
 
                     float sign = Mathf.Sign(swipeDistY);
 
-                    couldBeSwipe = isSingle == false ? true : false;
+                    couldBeSwipe = !isSingle;
 
                     if (couldBeSwipe)
                     {

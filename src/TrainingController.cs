@@ -375,7 +375,7 @@ public class TrainingController : GameplayController
       if(noteCounter > 30)
       {
         message.text = string.Empty;
-        msgBg.gameObject.SetActive(false);
+        msgBg.SetActive(false);
       }
 
     }
@@ -451,7 +451,7 @@ public class TrainingController : GameplayController
     else if (noteCounter == 20) 
     {
       // Step four passes only when the speed has risen above 110% of the training speed.
-      mistake = speed / trainSpeed > 1.1f ? false : true;
+      mistake = speed / trainSpeed <= 1.1f;
       if (!mistake || tries >= maxTries) 
       {
         MarkStep(3);
@@ -470,7 +470,7 @@ public class TrainingController : GameplayController
     else if (noteCounter == 30) 
     {
       // Step five passes only when the speed has dropped below the training speed.
-      mistake = speed / trainSpeed < 1f ? false : true;
+      mistake = speed / trainSpeed >= 1f;
       if (!mistake || tries >= maxTries) 
       {
         guiController.stars.gameObject.SetActive(true);
