@@ -328,7 +328,7 @@ public class BundleManager : MonoBehaviour, IInterstitialAdListener, IRewardedVi
         Appodeal.disableNetwork("cheetah");
         Appodeal.setRewardedVideoCallbacks(this);
         Appodeal.setInterstitialCallbacks(this);
-        Appodeal.initialize(appKey, Appodeal.REWARDED_VIDEO | 1);
+        Appodeal.initialize(appKey, Appodeal.REWARDED_VIDEO | Appodeal.INTERSTITIAL);
     }
 
     public IEnumerator ShowAd(int adType, System.Action<bool> callback = null, string placement = "", float delay = 0f, bool silent = false)

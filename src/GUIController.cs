@@ -7,6 +7,7 @@ using DG.Tweening;
 using Lean;
 using Fabric.Answers;
 using TMPro;
+using AppodealAds.Unity.Api;
 
 public class GUIController : MonoBehaviour 
 {
@@ -215,7 +216,7 @@ public class GUIController : MonoBehaviour
         if (endScreen.InTransition || BundleManager.Instance.IsShowingAds)
             return;
         BundleManager.Instance.toast.SetPosition(continueBtn.GetComponent<RectTransform>());
-        StartCoroutine(BundleManager.Instance.ShowAd(1, (success) =>
+        StartCoroutine(BundleManager.Instance.ShowAd(Appodeal.INTERSTITIAL, (success) =>
         {
             if (success)
             {

@@ -197,7 +197,7 @@ public class LevelItem : MonoBehaviour, IPointerClickHandler
 			}
 		}, row.PreviewURL));
 
-		SoundManager.Instance.PlayGUISound(4, 1f, 0.2f);
+		SoundManager.Instance.PlayGUISound(SFX.selected, 1f, 0.2f);
 
 		if (scroll != null)
 		{

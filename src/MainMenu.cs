@@ -9,6 +9,7 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using AppodealAds.Unity.Api;
 
 public class MainMenu : MonoBehaviour
 {
@@ -164,7 +165,7 @@ public class MainMenu : MonoBehaviour
                 {
                     // Coins are added only in the ad callback, so the payout waits for the ad to
                     // close. The background music is restarted there as well.
-                    StartCoroutine(BundleManager.Instance.ShowAd(1, arg =>
+                    StartCoroutine(BundleManager.Instance.ShowAd(Appodeal.INTERSTITIAL, arg =>
                        {
                            addCoins();
                            SoundManager.Instance.PlayBGSound(-1, 0.3f);

@@ -740,7 +740,7 @@ public class NoteController : MonoBehaviour, IPointerUpHandler, IPointerDownHand
 		{
 			Type = NoteLength.Quarter;
 			
-			CreateBindLine(pos.bindPoints.ToArray(), 3f, 1f);
+			CreateBindLine(pos.bindPoints.ToArray(), bindingWidth, bindingHeight);
 			
 			Binding = new NoteBinding();
 			
